@@ -1,11 +1,8 @@
 using System;
 using Gamelib;
 using FarseerPhysics.Dynamics;
-using FarseerPhysics.Common;
 using FarseerPhysics.Factories;
 using FarseerPhysics.Dynamics.Contacts;
-using FarseerPhysics.Collision;
-using FarseerPhysics.Collision.Shapes;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 

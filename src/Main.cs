@@ -29,9 +29,9 @@ namespace Assypeli
                     // Listing throws when the levels folder is missing. The catch then writes the
                     // bundled levels and the loop tries again, so the loop ends only once a
                     // listing succeeds.
-                    string[] lvls = System.IO.Directory.GetFiles("levels\\", "*.lvl");
+                    string[] lvls = System.IO.Directory.GetFiles("levels/", "*.lvl");
                     // The list is replaced only after the listing succeeds. It holds bare names,
-                    // so "levels\\arena.lvl" becomes "arena".
+                    // so "levels/arena.lvl" becomes "arena".
                     Levels = new List<string>();
                     for (int i = 0; i < lvls.Length; i++)
                     {
@@ -46,7 +46,7 @@ namespace Assypeli
                     System.IO.Directory.CreateDirectory("levels");
 
                     byte[] arena = stdLevels.arena;
-                    using (var stream = System.IO.File.OpenWrite("levels\\arena.lvl"))
+                    using (var stream = System.IO.File.OpenWrite("levels/arena.lvl"))
                     {
                         for (int i = 0; i < arena.Length; i++)
                         {
@@ -54,7 +54,7 @@ namespace Assypeli
                         }
                     }
                     arena = stdLevels.core;
-                    using (var stream = System.IO.File.OpenWrite("levels\\core.lvl"))
+                    using (var stream = System.IO.File.OpenWrite("levels/core.lvl"))
                     {
                         for (int i = 0; i < arena.Length; i++)
                         {
@@ -62,7 +62,7 @@ namespace Assypeli
                         }
                     }
                     arena = stdLevels.level0;
-                    using (var stream = System.IO.File.OpenWrite("levels\\level0.lvl"))
+                    using (var stream = System.IO.File.OpenWrite("levels/level0.lvl"))
                     {
                         for (int i = 0; i < arena.Length; i++)
                         {

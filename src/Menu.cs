@@ -150,7 +150,7 @@ namespace Assypeli
                             App.SceneManager.GetScene(1).GetCamera(1).RecreateRenderTarget();
                             App.SceneManager.GetScene(1).GetCamera(1).Visible = true;
 
-                            ((Level)App.SceneManager.GetScene(1).GetObject(typeof(Level), 0)).Load(@"levels\" + Main.Levels[currentSelectedLevel] + ".lvl");
+                            ((Level)App.SceneManager.GetScene(1).GetObject(typeof(Level), 0)).Load("levels/" + Main.Levels[currentSelectedLevel] + ".lvl");
 
                             player_one.ShowCharacterMenu();
                             player_two.ShowCharacterMenu();

@@ -3,11 +3,8 @@ using System.Linq;
 using Gamelib;
 using Microsoft.Xna.Framework;
 using FarseerPhysics.Dynamics;
-using FarseerPhysics.Common;
 using FarseerPhysics.Factories;
 using FarseerPhysics.Dynamics.Contacts;
-using FarseerPhysics.Collision;
-using FarseerPhysics.Collision.Shapes;
 using Microsoft.Xna.Framework.Graphics;
 using FarseerPhysics.Common.PhysicsLogic;
 

@@ -85,8 +85,8 @@ namespace Assypeli
                 App.Input.ButtonHit(Buttons.Back, playerContext.Index))
             {
                 // Flush stops the same key press from also counting in the main menu this frame.
-                App.SceneManager.DeactivateScene(SceneTypes.MULTIPLAYERCHARMENU);
-                App.SceneManager.ActivateScene(SceneTypes.MENU);
+                App.SceneManager.DeactivateScene(Main.SCENE_GAME);
+                App.SceneManager.ActivateScene(Main.SCENE_MENU);
                 App.Input.Flush();
             }
 
@@ -189,7 +189,7 @@ namespace Assypeli
         protected override void DrawHud()
         {
             string text = "";
-            if (GameSettings.PlayerControlMethod[(int) playerContext.Index] == GameSettings.ControlMethod.KEYBOARD)
+            if (GameSettings.PlayerControlMethod[(int) playerContext.Index] == ControlMethod.Keyboard)
             {
                 //draw text
                 text = "Select character and weapons\n\n" +

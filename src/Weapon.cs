@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Input;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Factories;
 using FarseerPhysics.Dynamics.Contacts;
-using Gamelib.Entities;
 using Microsoft.Xna.Framework.Audio;
 
 namespace Assypeli

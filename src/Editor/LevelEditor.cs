@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Assypeli.GUI;
 using Assypeli;
 using System.Diagnostics;
 using System.IO;
@@ -920,7 +919,7 @@ namespace Assypeli.Editor
         {
             // The path is relative to the working directory and lowercased. ReadFile lowercases
             // too, so a level round-trips by name. A null levelName makes ToLower throw.
-            StreamWriter writer = new StreamWriter("levels\\" + filename.ToLower() + ".lvl");
+            StreamWriter writer = new StreamWriter("levels/" + filename.ToLower() + ".lvl");
             
             // WIDTH
             writer.WriteLine(string.Format("{0}|{1}", this.width, this.height));
@@ -987,7 +986,7 @@ namespace Assypeli.Editor
 
         public void ReadFile(string filename)
         {
-            StreamReader reader = new StreamReader("levels\\" + filename.ToLower() + ".lvl");
+            StreamReader reader = new StreamReader("levels/" + filename.ToLower() + ".lvl");
             
             // size
             string[] lineArray = reader.ReadLine().Split('|');
