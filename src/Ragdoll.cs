@@ -523,7 +523,7 @@ namespace Assypeli
                     // Farseer never lets fixtures with the same negative group collide. This keeps
                     // a player's limbs and gun from hitting each other. For example, player index
                     // 0 gets group -1. With no player the group is 0, which means no group.
-                    short collisionGroup = (short)(pPlayer == null ? 0 : -(pPlayer.Index + 1));
+                    short collisionGroup = (short)(pPlayer == null ? 0 : -((int)pPlayer.Index + 1));
                     f.CollisionFilter.CollisionGroup = collisionGroup;
                     f.OnCollision += this.bulletCollision;
                     f.OnCollision += this.limb_onCollision;

@@ -1,0 +1,59 @@
+using System;
+using System.IO;
+using Gamelib;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Assypeli.Tests
+{
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameFixture>
+    {
+    }
+
+    /// <summary>
+    /// Starts the real game once, in a new empty working folder, and lets tests run its frames with
+    /// chosen keys held.
+    /// </summary>
+    public class GameFixture : IDisposable
+    {
+        public Main Game { get; private set; }
+        public string Folder { get; private set; }
+
+        public GameFixture()
+        {
+            Folder = Path.Combine(Path.GetTempPath(), "assypeli-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Folder);
+            Environment.CurrentDirectory = Folder;
+            Game = new Main();
+            Game.RunOneFrame();
+        }
+
+        /// <summary>
+        /// One 60 Hz update of every active scene with exactly these keys held.
+        /// </summary>
+        public void Frame(params Keys[] pHeld)
+        {
+            App.Input.Feed(pHeld);
+            App.SceneManager.Update(1 / 60f);
+        }
+
+        /// <summary>
+        /// A key pressed for one frame and released on the next.
+        /// </summary>
+        public void Tap(Keys pKey)
+        {
+            Frame(pKey);
+            Frame();
+        }
+
+        public void Dispose()
+        {
+            Game.Dispose();
+            Environment.CurrentDirectory = Path.GetTempPath();
+            Directory.Delete(Folder, true);
+        }
+    }
+}
