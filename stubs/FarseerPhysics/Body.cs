@@ -22,6 +22,10 @@ namespace FarseerPhysics.Dynamics
         internal float InvInertia;
         internal List<Joint> Joints = new List<Joint>();
         /// <summary>
+        /// Place among the dynamic bodies, and the last grid search that found it.
+        /// </summary>
+        internal int Index, Stamp;
+        /// <summary>
         /// Distance from Position to the farthest point of any fixture, for the broad check.
         /// </summary>
         internal float BoundRadius;
@@ -40,7 +44,7 @@ namespace FarseerPhysics.Dynamics
         public Vector2 LinearVelocity { get; set; }
         public float AngularVelocity { get; set; }
         public float Mass { get; private set; }
-        public float Inertia { get; private set; }
+        internal float Inertia { get; private set; }
 
         public BodyType BodyType
         {
@@ -77,12 +81,12 @@ namespace FarseerPhysics.Dynamics
             Torque += torque;
         }
 
-        public Vector2 GetWorldPoint(Vector2 localPoint)
+        internal Vector2 GetWorldPoint(Vector2 localPoint)
         {
             return Position + MathUtil.Rotate(localPoint, Rotation);
         }
 
-        public Vector2 GetLocalPoint(Vector2 worldPoint)
+        internal Vector2 GetLocalPoint(Vector2 worldPoint)
         {
             return MathUtil.Rotate(worldPoint - Position, -Rotation);
         }

@@ -1,12 +1,22 @@
 // Stand-in for Farseer Physics' Contact: a touching pair of fixtures, handed to OnCollision.
+using Microsoft.Xna.Framework;
+
 namespace FarseerPhysics.Dynamics.Contacts
 {
     public class Contact
     {
+        internal Manifold Manifold;
+        internal bool Seen;
+        internal float Friction, Restitution;
+        internal Vector2[] RA = new Vector2[2], RB = new Vector2[2];
+        internal float[] NormalMass = new float[2], TangentMass = new float[2], Bias = new float[2];
+        internal float[] NormalImpulse = new float[2], TangentImpulse = new float[2];
+
         public Fixture FixtureA { get; internal set; }
         public Fixture FixtureB { get; internal set; }
         /// <summary>
-        /// False when a handler refused the contact or one fixture is a sensor: no response.
+        /// False when a handler refused the contact or a fixture is a sensor: no response until
+        /// the two part.
         /// </summary>
         public bool Enabled { get; set; }
     }

@@ -1,5 +1,4 @@
 // Stand-in for Farseer Physics' Fixture: a circle or box shape attached to a body.
-using System;
 using FarseerPhysics.Dynamics.Contacts;
 using Microsoft.Xna.Framework;
 
@@ -28,9 +27,11 @@ namespace FarseerPhysics.Dynamics
         /// Shape centre in body coordinates.
         /// </summary>
         internal Vector2 Offset;
+        internal long Id;
+        internal float Density;
+        private static long count;
 
         public Body Body { get; private set; }
-        public float Density { get; private set; }
         public float Friction { get; set; }
         public float Restitution { get; set; }
         public bool IsSensor { get; set; }
@@ -41,6 +42,7 @@ namespace FarseerPhysics.Dynamics
         internal Fixture(Body body, float density)
         {
             Body = body;
+            Id = count++;
             Density = density;
             Friction = 0.2f;
             CollisionFilter = new CollisionFilter();

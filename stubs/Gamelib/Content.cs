@@ -13,7 +13,9 @@ namespace Gamelib
     public class Content
     {
         /// <summary>
-        /// Glyph sheets hold characters 32..127 in 16 columns and 6 rows of equal cells.
+        /// Glyph sheets hold characters 32..127 in 16 columns and 6 rows of equal cells, each with
+        /// a transparent border of one pixel that keeps scaled glyphs from picking up their
+        /// neighbours.
         /// </summary>
         private const int FONT_COLUMNS = 16, FONT_ROWS = 6;
 
@@ -81,13 +83,14 @@ namespace Gamelib
         private SpriteFont LoadFont(string pFile)
         {
             Texture2D sheet = LoadTexture(pFile);
-            int width = sheet.Width / FONT_COLUMNS, height = sheet.Height / FONT_ROWS;
+            int cellWidth = sheet.Width / FONT_COLUMNS, cellHeight = sheet.Height / FONT_ROWS;
+            int width = cellWidth - 2, height = cellHeight - 2;
             List<Rectangle> glyphs = new List<Rectangle>(), cropping = new List<Rectangle>();
             List<char> characters = new List<char>();
             List<Vector3> kerning = new List<Vector3>();
             for (int i = 0; i < FONT_COLUMNS * FONT_ROWS; i++)
             {
-                glyphs.Add(new Rectangle(i % FONT_COLUMNS * width, i / FONT_COLUMNS * height, width, height));
+                glyphs.Add(new Rectangle(i % FONT_COLUMNS * cellWidth + 1, i / FONT_COLUMNS * cellHeight + 1, width, height));
                 cropping.Add(new Rectangle(0, 0, width, height));
                 characters.Add((char)(32 + i));
                 kerning.Add(new Vector3(0, width, 0));

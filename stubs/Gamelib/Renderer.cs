@@ -184,6 +184,10 @@ namespace Gamelib
                     View view = new View { Area = area, Transform = camera.View * Matrix.CreateScale(scale, scale, 1) };
                     device.Viewport = new Viewport(area);
                     lights.Clear();
+                    // Views may overlap, so each starts from black over its own area.
+                    batch.Begin(SpriteSortMode.Deferred, BlendState.Opaque);
+                    batch.Draw(pixel, new Rectangle(0, 0, area.Width, area.Height), Color.Black);
+                    batch.End();
                     batch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.LinearClamp, null, RasterizerState.CullNone, null, view.Transform);
                     foreach (GameObject o in visible)
                     {
