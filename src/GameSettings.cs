@@ -91,7 +91,20 @@ namespace Assypeli
             // The window starts windowed, so only full screen needs applying.
             if (IsFullScreen)
             {
-                Main.SetWindowMode(true);
+                new FullScreenSetter().AddToScene(Main.SCENE_MENU);
+            }
+        }
+
+        /// <summary>
+        /// Applies the screen mode in the first frame. LoadSettings runs in Main.Initialize, before
+        /// the window is shown, and a window switched to full screen then stays at 800x480.
+        /// </summary>
+        private class FullScreenSetter : GameObject
+        {
+            public override void Update(float dt)
+            {
+                Main.SetWindowMode(IsFullScreen);
+                Delete();
             }
         }
 

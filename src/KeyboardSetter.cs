@@ -76,18 +76,19 @@ namespace Assypeli
         protected override void DrawHud()
         {
             SpriteFont font = App.Content.Get<SpriteFont>(@"fonts\menu");
-            // Darkens the settings menu below, then asks on the row of the entry being set.
-            App.Renderer.DrawTexture(App.Content.Get<Texture2D>(@"textures\menu\menu"), new Rectangle(0, 0, 1280, 720), new Rectangle(0, 0, 1280, 720), Color.Black * 0.8f);
+            // Covers the settings menu with its own background and asks, in the menu's style, on
+            // the row of the entry being set.
+            App.Renderer.DrawTexture(App.Content.Get<Texture2D>(@"textures\menu\menu"), new Rectangle(0, 0, 1280, 720), new Rectangle(0, 0, 1280, 720), Color.White);
             Vector2 position = new Vector2(640, 300 + parentEntry * 64);
-            string question = "Player " + (player + 1) + ": press a key for " + bindingNames[binding];
-            string info = (binding + 1) + " of " + bindingNames.Length + ", now " + Converter.KeyName(GameSettings.KeyboardControls[player, binding]);
+            string question = "Player " + (player + 1) + ": key for " + bindingNames[binding];
+            string info = "Press the key to use. " + (binding + 1) + " of " + bindingNames.Length + ", now " + Converter.KeyName(GameSettings.KeyboardControls[player, binding]);
             for (int j = 0; j < 4; j++)
             {
-                // The same red outline as the menu entries.
                 Vector2 offset = Calculator.RadToV2(j * Calculator.TWOPI / 4);
-                App.Renderer.DrawString(font, question, position + offset, Color.Red * 0.75f, 1f, new Vector2(0.5f));
+                App.Renderer.DrawString(font, question, position + offset, Color.Red * 0.75f, 1.2f, new Vector2(0.5f));
+                App.Renderer.DrawString(font, info, position + new Vector2(0, 20) + offset, Color.Black, 0.4f, new Vector2(0.5f, 0));
             }
-            App.Renderer.DrawString(font, question, position, Color.White, 1f, new Vector2(0.5f));
+            App.Renderer.DrawString(font, question, position, Color.Lerp(Color.Red, Color.Black, 0.55f), 1.2f, new Vector2(0.5f));
             App.Renderer.DrawString(font, info, position + new Vector2(0, 20), Color.White, 0.4f, new Vector2(0.5f, 0));
         }
     }

@@ -647,7 +647,7 @@ namespace Assypeli.Editor
 
                 if (App.Input.KeyHit(Keys.F12))
                 {
-                    this.WriteFile(this.levelName);
+                    this.WriteFile(this.menu.LevelName);
                 }
             }
             else
@@ -752,7 +752,7 @@ namespace Assypeli.Editor
             App.Renderer.DrawString(this.guiFont, string.Format("Layer0 tileset: {0} Layer1 tileset: {1} Level name: {2}\nMode: {3}\nF1 to show help\nF12 quick save ",
                 TilesetNames[this.floorTileSet],
                 TilesetNames[this.wallTileSet],
-                this.levelName,
+                this.menu.LevelName,
                 this.editingMode.ToString()),
                 new Vector2(10, 10), Color.White);
 
@@ -918,7 +918,7 @@ namespace Assypeli.Editor
         public void WriteFile(string filename)
         {
             // The path is relative to the working directory and lowercased. ReadFile lowercases
-            // too, so a level round-trips by name. A null levelName makes ToLower throw.
+            // too, so a level round-trips by name. A null name makes ToLower throw.
             StreamWriter writer = new StreamWriter("levels/" + filename.ToLower() + ".lvl");
             
             // WIDTH

@@ -252,15 +252,15 @@ namespace FarseerPhysics.Dynamics
         }
 
         /// <summary>
-        /// Distance from a point to the fixture's shape, 0 inside.
+        /// The point of the fixture's shape nearest to point (point itself when inside).
         /// </summary>
-        public static float Distance(Fixture f, Vector2 point)
+        public static Vector2 ClosestPoint(Fixture f, Vector2 point)
         {
-            Vector2 p = point - f.WorldCentre;
+            Vector2 c = f.WorldCentre, p = point - c;
             if (f.IsCircle)
-                return Math.Max(0, p.Length() - f.Radius);
+                return p.Length() <= f.Radius ? point : c + Vector2.Normalize(p) * f.Radius;
             p = MathUtil.Rotate(p, -f.Body.Rotation);
-            return (p - Vector2.Clamp(p, -f.HalfSize, f.HalfSize)).Length();
+            return c + MathUtil.Rotate(Vector2.Clamp(p, -f.HalfSize, f.HalfSize), f.Body.Rotation);
         }
     }
 }
