@@ -15,7 +15,7 @@ namespace Assypeli
     /// </summary>
     public class FlameParticle : PhysicsObject
     {
-        const float BURN = 0.0015f;
+        const float BURN = 0.001f;
         const float BURN_INTERVAL = 0.25f;
 
         /// <summary>
@@ -68,8 +68,8 @@ namespace Assypeli
             if (burnTimer >= BURN_INTERVAL)
             {
                 burnTimer = 0.0f;
-                // Limbs that have left the flame stop burning.
-                burning.RemoveAll(f => Vector2.Distance(f.Body.Position, Body.Position) > 0.3f);
+                // Limbs that have left the flame, or whose ragdoll is gone, stop burning.
+                burning.RemoveAll(f => !((Ragdoll)f.UserData).Limbs.Contains(f.Body) || Vector2.Distance(f.Body.Position, Body.Position) > 0.3f);
                 foreach (Fixture f in burning)
                 {
                     ((Ragdoll)f.UserData).TakeHitNoBlood(f, BURN, owner);

@@ -17,7 +17,7 @@ namespace Assypeli
         protected float fuse;
         protected Rectangle frame;
 
-        public Player Owner
+        protected Player Owner
         {
             get;
             private set;
@@ -53,9 +53,9 @@ namespace Assypeli
             base.Update(dt);
         }
 
-        public virtual void Explode()
+        protected virtual void Explode()
         {
-            CreateExplosion(World, Body.Position, 1.0f, 0.25f, 0.03f, 0, Owner);
+            CreateExplosion(World, Body.Position, 1.0f, 0.06f, 0.03f, 0, Owner);
             Delete();
         }
 

@@ -270,6 +270,23 @@ namespace Assypeli
             }
             objects.Clear();
 
+            // Guns, bullets and the rest in this level's world go with it. Deleted objects drop out
+            // of GetObject, so the index only moves past the ones that stay.
+            Scene scene = App.SceneManager.GetScene(Main.SCENE_GAME);
+            PhysicsObject physicsObject;
+            int i = 0;
+            while ((physicsObject = (PhysicsObject)scene.GetObject(typeof(PhysicsObject), i)) != null)
+            {
+                if (physicsObject.World == World)
+                {
+                    physicsObject.Delete();
+                }
+                else
+                {
+                    i++;
+                }
+            }
+
             if (pointer == this)
             {
                 pointer = null;

@@ -18,17 +18,20 @@ namespace Assypeli
             frame = new Rectangle(56, 0, 8, 8);
         }
 
-        public override void Explode()
+        protected override void Explode()
         {
-            CreateExplosion(World, Body.Position, 0.6f, 0.15f, 0.015f, 1, Owner);
+            CreateExplosion(World, Body.Position, 0.6f, 0.04f, 0.015f, 1, Owner);
 
+            // Spread evenly round a random start, far enough apart that one's blast seldom
+            // reaches the next.
+            float turn = (float)App.Random.NextDouble() * Calculator.TWOPI;
             for (int i = 0; i < BOMBLETS; i++)
             {
                 // Bomblets share this grenade's group, so they neither push each other apart nor
                 // touch the shooter.
                 Grenade bomblet = new Grenade(World, Body.Position, 0.5f + i * 0.3f, Owner);
                 bomblet.Body.FixtureList[0].CollisionFilter.CollisionGroup = Body.FixtureList[0].CollisionFilter.CollisionGroup;
-                bomblet.Body.ApplyForce(Calculator.RadToV2(i * Calculator.TWOPI / BOMBLETS + (float)App.Random.NextDouble()) * 0.1f);
+                bomblet.Body.ApplyForce(Calculator.RadToV2(turn + i * Calculator.TWOPI / BOMBLETS) * 0.1f);
             }
             Delete();
         }

@@ -18,15 +18,16 @@ namespace Assypeli
             frame = new Rectangle(48, 8, 8, 8);
         }
 
-        public override void Explode()
+        protected override void Explode()
         {
-            CreateExplosion(World, Body.Position, 0.6f, 0.1f, 0.01f, 2, Owner);
+            CreateExplosion(World, Body.Position, 0.6f, 0.03f, 0.01f, 2, Owner);
 
             for (int i = 0; i < FLAMES; i++)
             {
-                // Group 0: the fire burns everyone, the shooter too.
+                // Pushed out at random strengths to fill a round pool. Group 0: the fire burns
+                // everyone, the shooter too.
                 Vector2 direction = Calculator.RadToV2(i * Calculator.TWOPI / FLAMES);
-                FlameParticle flame = new FlameParticle(World, Position, direction * (0.02f + (float)App.Random.NextDouble() * 0.04f), 0, 0, Owner);
+                FlameParticle flame = new FlameParticle(World, Position, direction * (float)App.Random.NextDouble() * 0.06f, 0, 0, Owner);
                 flame.LifeTime = 5.0f + (float)App.Random.NextDouble() * 2.0f;
                 flame.AddToScene(1);
             }

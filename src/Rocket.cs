@@ -17,12 +17,7 @@ namespace Assypeli
         bool exploded;
         Rectangle frame;
         ParticleSystem trail;
-
-        public Player Owner
-        {
-            get;
-            private set;
-        }
+        Player owner;
 
         /// <summary>
         /// pPosition is in metres (Weapon passes a point ahead of its Body.Position), pLifeTime in
@@ -31,7 +26,7 @@ namespace Assypeli
         public Rocket(World pWorld, Vector2 pPosition, float pLifeTime, Player pOwner)
             : base(pWorld)
         {
-            Owner = pOwner;
+            owner = pOwner;
             Body.Position = pPosition;
             Body.BodyType = BodyType.Dynamic;
             // Light, so that the launcher's 0.35 push starts it at about 6 m/s.
@@ -51,24 +46,24 @@ namespace Assypeli
         }
 
         /// <summary>
-        /// Sensors (mine rings, flames, pulses) are flown through; anything solid sets it off.
+        /// Sensors (mine rings, pulses) and flames are flown through; anything solid sets it off.
         /// </summary>
         private bool onCollision(Fixture f0, Fixture f1, Contact c)
         {
             Fixture other = f0.Body == Body ? f1 : f0;
-            if (!other.IsSensor)
+            if (!other.IsSensor && !(other.UserData is FlameParticle))
             {
                 Explode();
             }
             return false;
         }
 
-        public void Explode()
+        private void Explode()
         {
             // Two contacts in one step would otherwise blow it up twice.
             if (exploded) { return; }
             exploded = true;
-            Grenade.CreateExplosion(World, Body.Position, 1.2f, 0.3f, 0.04f, 0, Owner);
+            Grenade.CreateExplosion(World, Body.Position, 1.2f, 0.08f, 0.04f, 0, owner);
             Delete();
         }
 

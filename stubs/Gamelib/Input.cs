@@ -33,13 +33,20 @@ namespace Gamelib
         }
 
         /// <summary>
-        /// Starts a frame with the given keys held instead of the keyboard's own state, for tests.
+        /// Starts a frame with the given keys held (and mouse state) instead of the devices' own, for
+        /// tests.
         /// </summary>
         internal void Feed(params Keys[] pKeys)
+        {
+            Feed(mouse, pKeys);
+        }
+
+        internal void Feed(MouseState pMouse, params Keys[] pKeys)
         {
             oldKeys = keys;
             oldMouse = mouse;
             keys = new KeyboardState(pKeys);
+            mouse = pMouse;
             pads.CopyTo(oldPads, 0);
         }
 

@@ -23,16 +23,17 @@ namespace Gamelib
         }
 
         /// <summary>
-        /// The n-th object of the given type (or a subtype), in the order they were added.
+        /// The n-th object of the given type (or a subtype), in the order they were added. Deleted
+        /// objects no longer count, though they leave the scene only at the end of the frame.
         /// </summary>
         public GameObject GetObject(Type pType, int pIndex)
         {
-            return Objects.Where(o => pType.IsInstanceOfType(o)).ElementAtOrDefault(pIndex);
+            return Objects.Where(o => pType.IsInstanceOfType(o) && !o.Deleted).ElementAtOrDefault(pIndex);
         }
 
         public Camera GetCamera(int pIndex)
         {
-            return Objects.OfType<Camera>().ElementAtOrDefault(pIndex);
+            return (Camera)GetObject(typeof(Camera), pIndex);
         }
     }
 

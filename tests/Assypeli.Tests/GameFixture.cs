@@ -49,6 +49,40 @@ namespace Assypeli.Tests
             Frame();
         }
 
+        /// <summary>
+        /// From the main menu, with "Play" selected, to both players' character menus.
+        /// </summary>
+        public void OpenGame()
+        {
+            App.SceneManager.DeactivateScene(Main.SCENE_GAME);
+            App.SceneManager.DeactivateScene(Main.SCENE_EDITOR);
+            App.SceneManager.ActivateScene(Main.SCENE_MENU);
+            Menu menu = (Menu)App.SceneManager.GetScene(Main.SCENE_MENU).GetObject(typeof(Menu), 0);
+            Frame();
+            // The selected entry 0 reads "Play < level >".
+            for (int i = 0; i < 4 && !menu.entries[0].StartsWith("Play <"); i++)
+            {
+                Tap(Keys.Down);
+            }
+            Tap(Keys.Space);
+            Frame();
+        }
+
+        /// <summary>
+        /// Both players confirm "PLAY!" in their character menus.
+        /// </summary>
+        public void StartGame()
+        {
+            OpenGame();
+            Tap(GameSettings.KeyboardControls[0, (int)GameSettings.KeyBindMap.MENU_SELECT]);
+            Tap(GameSettings.KeyboardControls[1, (int)GameSettings.KeyBindMap.MENU_SELECT]);
+        }
+
+        public Player Player(int pIndex)
+        {
+            return (Player)App.SceneManager.GetScene(Main.SCENE_GAME).GetObject(typeof(Player), pIndex);
+        }
+
         public void Dispose()
         {
             Game.Dispose();

@@ -14,24 +14,18 @@ namespace Assypeli.Tests
             game = pGame;
         }
 
-        private Player Player(int pIndex)
-        {
-            return (Player)App.SceneManager.GetScene(Main.SCENE_GAME).GetObject(typeof(Player), pIndex);
-        }
-
         [Fact]
         public void PlayShowsBothCharacterMenusThenStartsBothPlayersOnTheLevel()
         {
-            game.Tap(Keys.Space);
-            game.Frame();
+            game.OpenGame();
 
             Scene scene = App.SceneManager.GetScene(Main.SCENE_GAME);
             Assert.True(scene.Active);
             Assert.False(App.SceneManager.GetScene(Main.SCENE_MENU).Active);
             Assert.Equal(0, scene.GetCamera(0).ViewPort.X);
             Assert.Equal(320, scene.GetCamera(1).ViewPort.X);
-            Assert.False(Player(0).GameStarted);
-            Assert.False(Player(1).GameStarted);
+            Assert.False(game.Player(0).GameStarted);
+            Assert.False(game.Player(1).GameStarted);
 
             // Each player confirms "PLAY!" with his own select key.
             game.Tap(GameSettings.KeyboardControls[0, (int)GameSettings.KeyBindMap.MENU_SELECT]);
@@ -39,10 +33,10 @@ namespace Assypeli.Tests
 
             for (int i = 0; i < 2; i++)
             {
-                Assert.True(Player(i).GameStarted);
-                Assert.InRange(Player(i).Character.Position.X, 0, 64);
-                Assert.InRange(Player(i).Character.Position.Y, 0, 64);
-                Assert.Equal(1f, Player(i).Character.Health);
+                Assert.True(game.Player(i).GameStarted);
+                Assert.InRange(game.Player(i).Character.Position.X, 0, 64);
+                Assert.InRange(game.Player(i).Character.Position.Y, 0, 64);
+                Assert.Equal(1f, game.Player(i).Character.Health);
             }
 
             game.Tap(Keys.Escape);

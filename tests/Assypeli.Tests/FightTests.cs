@@ -1,0 +1,88 @@
+using System.Linq;
+using FarseerPhysics.Dynamics;
+using Gamelib;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace Assypeli.Tests
+{
+    [Collection("Game")]
+    public class FightTests
+    {
+        private readonly GameFixture game;
+
+        public FightTests(GameFixture pGame)
+        {
+            game = pGame;
+        }
+
+        private static Weapon GunOf(Player pPlayer)
+        {
+            return App.SceneManager.GetScene(Main.SCENE_GAME).Objects.OfType<Weapon>().Single(w => w.Owner == pPlayer && !w.Deleted);
+        }
+
+        /// <summary>
+        /// Moves a whole ragdoll, and the gun it holds, so that its body pLimb lands on pTarget.
+        /// </summary>
+        private static void Move(Ragdoll pRagdoll, Weapon pGun, int pLimb, Vector2 pTarget)
+        {
+            Vector2 delta = pTarget - pRagdoll.Limbs[pLimb].Position;
+            foreach (Body b in pRagdoll.Limbs.Concat(new[] { pGun.Body }))
+            {
+                b.Position += delta;
+                b.LinearVelocity = Vector2.Zero;
+            }
+        }
+
+        [Fact]
+        public void ShotsHitTheOtherPlayerAndCreditTheShooterButNeverHitHim()
+        {
+            game.StartGame();
+            Player shooter = game.Player(0), target = game.Player(1);
+            int kills = shooter.Kills, deaths = target.Deaths;
+            // A new gun is ready to fire after a second.
+            for (int i = 0; i < 60; i++)
+            {
+                game.Frame();
+            }
+            // The target's chest is put in the line of fire, most of a metre away.
+            Weapon gun = GunOf(shooter);
+            Move(target.Character, GunOf(target), 1, gun.Body.Position + Calculator.RadToV2(gun.Body.Rotation) * 0.8f);
+
+            Keys fire = GameSettings.KeyboardControls[0, Player.KEYS_WEAPFIRE];
+            for (int i = 0; i < 20 && target.Character.Health == 1f; i++)
+            {
+                game.Frame(fire);
+            }
+            game.Frame();
+            Assert.True(target.Character.Health < 1f);
+            Assert.Equal(1f, shooter.Character.Health);
+
+            // The hit is remembered, so the death by bleeding that follows is the shooter's kill.
+            target.Character.Health = 0.0001f;
+            game.Frame();
+            Assert.Equal(kills + 1, shooter.Kills);
+            Assert.Equal(deaths + 1, target.Deaths);
+        }
+
+        [Fact]
+        public void ALimbPulledPastItsJointsBreakpointComesOff()
+        {
+            game.StartGame();
+            Ragdoll ragdoll = game.Player(0).Character;
+            Assert.True(ragdoll.CanShoot);
+
+            // The gun hand (limb 9) is torn away from the lower arm (limb 7).
+            Vector2 away = Vector2.Normalize(ragdoll.Limbs[9].Position - ragdoll.Limbs[7].Position);
+            ragdoll.Limbs[9].ApplyForce(away * 5000f);
+            for (int i = 0; i < 30; i++)
+            {
+                game.Frame();
+            }
+
+            Assert.False(ragdoll.CanShoot);
+            Assert.True(Vector2.Distance(ragdoll.Limbs[9].Position, ragdoll.Limbs[7].Position) > 0.5f);
+        }
+    }
+}
