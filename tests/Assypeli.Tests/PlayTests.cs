@@ -1,4 +1,5 @@
 using Gamelib;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -37,6 +38,16 @@ namespace Assypeli.Tests
                 Assert.InRange(game.Player(i).Character.Position.X, 0, 64);
                 Assert.InRange(game.Player(i).Character.Position.Y, 0, 64);
                 Assert.Equal(1f, game.Player(i).Character.Health);
+            }
+
+            // Each half of the window shows its player's health (lime) and fuel (red) bars.
+            App.Render();
+            Color[] pixels = new Color[1280 * 720];
+            App.Screen.Device.GetBackBufferData(pixels);
+            foreach (int x in new[] { 20, 620, 660, 1260 })
+            {
+                Assert.Equal(Color.Lime, pixels[24 * 1280 + x]);
+                Assert.Equal(Color.Red, pixels[32 * 1280 + x]);
             }
 
             game.Tap(Keys.Escape);
