@@ -33,7 +33,7 @@ namespace FarseerPhysics.Dynamics
         /// <summary>
         /// Null once the body has been removed from its world.
         /// </summary>
-        public World World { get; internal set; }
+        internal World World { get; set; }
         public List<Fixture> FixtureList { get; private set; }
         public object UserData { get; set; }
         /// <summary>
@@ -42,7 +42,7 @@ namespace FarseerPhysics.Dynamics
         public Vector2 Position { get; set; }
         public float Rotation { get; set; }
         public Vector2 LinearVelocity { get; set; }
-        public float AngularVelocity { get; set; }
+        internal float AngularVelocity { get; set; }
         public float Mass { get; private set; }
         internal float Inertia { get; private set; }
 

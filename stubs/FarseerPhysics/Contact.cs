@@ -12,12 +12,12 @@ namespace FarseerPhysics.Dynamics.Contacts
         internal float[] NormalMass = new float[2], TangentMass = new float[2], Bias = new float[2];
         internal float[] NormalImpulse = new float[2], TangentImpulse = new float[2];
 
-        public Fixture FixtureA { get; internal set; }
-        public Fixture FixtureB { get; internal set; }
+        internal Fixture FixtureA { get; set; }
+        internal Fixture FixtureB { get; set; }
         /// <summary>
         /// False when a handler refused the contact or a fixture is a sensor: no response until
         /// the two part.
         /// </summary>
-        public bool Enabled { get; set; }
+        internal bool Enabled { get; set; }
     }
 }

@@ -22,7 +22,7 @@ namespace Gamelib
         private Dictionary<string, object> cache = new Dictionary<string, object>();
         private string root;
 
-        public Content(ContentManager pManager)
+        internal Content(ContentManager pManager)
         {
             root = Path.Combine(AppContext.BaseDirectory, pManager != null ? pManager.RootDirectory : "Content");
         }

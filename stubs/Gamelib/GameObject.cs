@@ -12,7 +12,6 @@ namespace Gamelib
     {
         public Vector3 Position;
         public Quaternion Rotation;
-        public Vector3 Scale = Vector3.One;
     }
 
     public class GameObject

@@ -16,11 +16,11 @@ namespace Gamelib
     /// </summary>
     public class ParticleSystemInfo
     {
-        public float Lifetime = 1, StartSize = 4, EndSize = 4, Speed = 60, Spread, Drag, EmitRate = 30, LightRadius;
-        public Color StartColor = Color.White, EndColor = Color.Transparent;
-        public int Max = 200, PerEmit = 1;
+        internal float Lifetime = 1, StartSize = 4, EndSize = 4, Speed = 60, Spread, Drag, EmitRate = 30, LightRadius;
+        internal Color StartColor = Color.White, EndColor = Color.Transparent;
+        internal int Max = 200, PerEmit = 1;
 
-        public static ParticleSystemInfo Parse(string[] pLines)
+        internal static ParticleSystemInfo Parse(string[] pLines)
         {
             ParticleSystemInfo info = new ParticleSystemInfo();
             foreach (string line in pLines)

@@ -10,12 +10,12 @@ namespace Gamelib
     /// </summary>
     public class PhysicsObject : GameObject
     {
-        public const float PIXELS_PER_METRE = 64f;
+        private const float PIXELS_PER_METRE = 64f;
 
         /// <summary>
         /// Bodies registered by objects that manage their own, such as ragdoll limbs.
         /// </summary>
-        public static List<Body> Bodies = new List<Body>();
+        private static List<Body> bodies = new List<Body>();
 
         public World World { get; private set; }
         public Body Body { get; private set; }
@@ -41,12 +41,12 @@ namespace Gamelib
 
         public static void AddBody(Body pBody)
         {
-            Bodies.Add(pBody);
+            bodies.Add(pBody);
         }
 
         public static void RemoveBody(Body pBody)
         {
-            Bodies.Remove(pBody);
+            bodies.Remove(pBody);
         }
 
         /// <summary>

@@ -50,7 +50,7 @@ namespace Gamelib
         /// <summary>
         /// Camera viewports are in this space; the window is a whole multiple of it.
         /// </summary>
-        public const int VIEW_WIDTH = 640;
+        private const int VIEW_WIDTH = 640;
 
         private static readonly BlendState Multiply2X = new BlendState
         {
@@ -68,7 +68,7 @@ namespace Gamelib
         private RenderTarget2D sceneTarget, lightTarget;
         private List<PointLight> lights = new List<PointLight>();
 
-        public Renderer(GraphicsDevice pDevice)
+        internal Renderer(GraphicsDevice pDevice)
         {
             device = pDevice;
             AmbientColor = new Vector3(0.6f);

@@ -7,15 +7,9 @@ namespace Gamelib
 {
     public class Scene
     {
-        public string Name { get; private set; }
-        public bool Active { get; internal set; }
+        internal bool Active { get; set; }
 
         internal List<GameObject> Objects = new List<GameObject>();
-
-        internal Scene(string pName)
-        {
-            Name = pName;
-        }
 
         internal void Add(GameObject pObject)
         {
@@ -46,11 +40,11 @@ namespace Gamelib
         internal IEnumerable<Scene> ActiveScenes { get { return scenes.Where(s => s.Active); } }
 
         /// <summary>
-        /// New scenes start inactive.
+        /// New scenes start inactive. The name only tells the reader which scene it is.
         /// </summary>
         public Scene AddScene(string pName)
         {
-            Scene scene = new Scene(pName);
+            Scene scene = new Scene();
             scenes.Add(scene);
             return scene;
         }
