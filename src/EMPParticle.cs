@@ -52,8 +52,8 @@ namespace Assypeli
             {
                 Weapon weap = (Weapon)other.UserData;
                 // Zeroes the current weapon of the weapon's owner, which may not be the weapon
-                // touched.
-                weap.Owner.GetCurrentWeapon().ammoState = 0;
+                // touched; a weapon that nobody holds is passed over.
+                if (weap.Owner != null) weap.Owner.GetCurrentWeapon().ammoState = 0;
             }
             else if (other.UserData is Mine)
             {

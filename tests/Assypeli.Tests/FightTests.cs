@@ -84,5 +84,24 @@ namespace Assypeli.Tests
             Assert.False(ragdoll.CanShoot);
             Assert.True(Vector2.Distance(ragdoll.Limbs[9].Position, ragdoll.Limbs[7].Position) > 0.5f);
         }
+
+        [Fact]
+        public void EmpBesideADroppedGunPassesOverItAndEmptiesTheOtherPlayersClip()
+        {
+            game.StartGame();
+            Player holder = game.Player(0), dropper = game.Player(1);
+            Weapon dropped = GunOf(dropper);
+            dropper.Character.DropGun();
+            game.Frame();
+            Assert.Null(dropped.Owner);
+
+            // The pulse's 4 m reach takes in both the gun on the floor and the other player's gun.
+            Move(holder.Character, GunOf(holder), 1, dropped.Body.Position + new Vector2(1, 0));
+            new EMPParticle(dropped.World, dropped.Position, Vector2.Zero, dropper);
+            game.Frame();
+            game.Frame();
+
+            Assert.Equal(0, holder.GetCurrentWeapon().ammoState);
+        }
     }
 }
