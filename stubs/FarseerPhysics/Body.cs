@@ -26,6 +26,12 @@ namespace FarseerPhysics.Dynamics
         /// </summary>
         internal int Index, Stamp;
         /// <summary>
+        /// The bodies held together by joints that this one belongs to (0: none), and their mean
+        /// position; found again each step.
+        /// </summary>
+        internal int Assembly;
+        internal Vector2 AssemblyCentre;
+        /// <summary>
         /// Distance from Position to the farthest point of any fixture, for the broad check.
         /// </summary>
         internal float BoundRadius;

@@ -26,7 +26,31 @@ namespace FarseerPhysics.Dynamics
     {
         private static Vector2[] va = new Vector2[4], vb = new Vector2[4];
 
+        /// <summary>
+        /// Overlap past which parts of two different assemblies are pushed apart as wholes.
+        /// </summary>
+        private const float DeepOverlap = 0.02f;
+
         public static bool Collide(Fixture a, Fixture b, out Manifold m)
+        {
+            if (!CollideShapes(a, b, out m))
+                return false;
+            // Two assemblies laid deep into each other (two ragdolls made on one spot) part along
+            // the line between their centres: face normals at that depth point every way and
+            // would lock the two together.
+            Body ba = a.Body, bb = b.Body;
+            if (ba.Assembly != 0 && bb.Assembly != 0 && ba.Assembly != bb.Assembly && Math.Min(m.Separation0, m.Separation1) < -DeepOverlap)
+            {
+                Vector2 d = bb.AssemblyCentre - ba.AssemblyCentre;
+                Vector2 n = d == Vector2.Zero ? Vector2.UnitX : Vector2.Normalize(d);
+                float ea = Extent(a, n), eb = Extent(b, n);
+                m = new Manifold { Normal = n };
+                m.Add((a.WorldCentre + n * ea + b.WorldCentre - n * eb) / 2, Vector2.Dot(b.WorldCentre - a.WorldCentre, n) - ea - eb);
+            }
+            return true;
+        }
+
+        private static bool CollideShapes(Fixture a, Fixture b, out Manifold m)
         {
             m = new Manifold();
             if (a.IsCircle && b.IsCircle)
@@ -36,6 +60,15 @@ namespace FarseerPhysics.Dynamics
             if (b.IsCircle)
                 return CircleBox(b, a, ref m, -1);
             return BoxBox(a, b, ref m);
+        }
+
+        /// <summary>
+        /// How far the shape reaches from its centre along the unit vector n.
+        /// </summary>
+        private static float Extent(Fixture f, Vector2 n)
+        {
+            Vector2 l = MathUtil.Rotate(n, -f.Body.Rotation);
+            return f.IsCircle ? f.Radius : Math.Abs(l.X) * f.HalfSize.X + Math.Abs(l.Y) * f.HalfSize.Y;
         }
 
         private static bool CircleCircle(Vector2 ca, float ra, Vector2 cb, float rb, ref Manifold m)

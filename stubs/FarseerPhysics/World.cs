@@ -280,12 +280,48 @@ namespace FarseerPhysics.Dynamics
             return result;
         }
 
+        /// <summary>
+        /// Numbers the groups of bodies held together by joints and finds each group's centre.
+        /// </summary>
+        private void FindAssemblies()
+        {
+            int count = 0;
+            foreach (var b in bodies)
+                b.Assembly = 0;
+            foreach (var b in bodies)
+            {
+                if (b.Assembly != 0 || b.Joints.Count == 0)
+                    continue;
+                b.Assembly = ++count;
+                var members = new List<Body> { b };
+                Vector2 sum = Vector2.Zero;
+                for (int i = 0; i < members.Count; i++)
+                {
+                    sum += members[i].Position;
+                    foreach (var j in members[i].Joints)
+                    {
+                        foreach (var other in new[] { j.BodyA, j.BodyB })
+                        {
+                            if (other.Assembly == 0)
+                            {
+                                other.Assembly = count;
+                                members.Add(other);
+                            }
+                        }
+                    }
+                }
+                foreach (var member in members)
+                    member.AssemblyCentre = sum / members.Count;
+            }
+        }
+
         private void UpdateContacts()
         {
             foreach (var c in contacts.Values)
                 c.Seen = false;
             var begun = new List<Contact>();
             BuildGrid();
+            FindAssemblies();
             for (int i = 0; i < moving.Count; i++)
                 moving[i].Index = i;
             for (int i = 0; i < moving.Count; i++)

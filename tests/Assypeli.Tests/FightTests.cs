@@ -103,5 +103,35 @@ namespace Assypeli.Tests
 
             Assert.Equal(0, holder.GetCurrentWeapon().ammoState);
         }
+
+        [Fact]
+        public void PlayersSpawnedOnOnePointComeApartAndEachMovesAlone()
+        {
+            game.OpenGame();
+            Player first = game.Player(0), second = game.Player(1);
+            first.Respawn();
+            // Spawn points are picked at random: the second player respawns until he lands on the
+            // first one's.
+            do
+            {
+                second.Respawn();
+            } while (second.Character.Limbs[0].Position != first.Character.Limbs[0].Position);
+            for (int i = 0; i < 90; i++)
+            {
+                game.Frame();
+            }
+            Assert.True(Vector2.Distance(first.Character.Limbs[1].Position, second.Character.Limbs[1].Position) > 0.6f);
+
+            foreach (Body b in first.Character.Limbs.Concat(second.Character.Limbs))
+            {
+                b.LinearVelocity = Vector2.Zero;
+            }
+            Vector2 start = second.Character.Limbs[1].Position;
+            for (int i = 0; i < 30; i++)
+            {
+                game.Frame(GameSettings.KeyboardControls[0, Player.KEYS_THROTTLE]);
+            }
+            Assert.True(Vector2.Distance(start, second.Character.Limbs[1].Position) < 0.05f);
+        }
     }
 }
