@@ -300,13 +300,11 @@ namespace FarseerPhysics.Dynamics
                     sum += members[i].Position;
                     foreach (var j in members[i].Joints)
                     {
-                        foreach (var other in new[] { j.BodyA, j.BodyB })
+                        Body other = j.BodyA == members[i] ? j.BodyB : j.BodyA;
+                        if (other.Assembly == 0)
                         {
-                            if (other.Assembly == 0)
-                            {
-                                other.Assembly = count;
-                                members.Add(other);
-                            }
+                            other.Assembly = count;
+                            members.Add(other);
                         }
                     }
                 }
