@@ -147,7 +147,7 @@ namespace Assypeli
 
             bullet.Body.FixtureList[0].OnCollision += new OnCollisionEventHandler(bullet.onCollision_Bullet);
 
-            bullet.frame = frames[1];
+            bullet.frame = frames[frame_u92];
             bullet.randomizeHitSoundIndex();
 
             return bullet;
@@ -239,7 +239,7 @@ namespace Assypeli
             bullet.lightIntensity = 3f;
             bullet.AddToScene(1);
 
-            bullet.frame = frames[frame_berserker];
+            bullet.frame = frames[frame_gauss];
 
 
             return bullet;

@@ -68,7 +68,7 @@ namespace Assypeli
             foreach (PointLight p in lights)
             {
 
-                Vector3 screenPos = device.Viewport.Project(Camera.Transform.Position, Camera.Projection, Camera.View, Matrix.Identity);
+                Vector3 screenPos = device.Viewport.Project(p.Position, Camera.Projection, Camera.View, Matrix.Identity);
                 // Shifts by Radius so a square of side 2 * Radius gets centred on the projected
                 // point.
                 Vector2 pos = new Vector2(screenPos.X, screenPos.Y) - new Vector2(p.Radius);

@@ -32,6 +32,7 @@ namespace Assypeli
         protected static Texture2D NormalSheet { get; private set; }
 
         private Fixture triggerFixture;
+        private bool exploded;
 
         public Mine(World pWorld, Vector2 pPosition, Vector2 pVelocity, Player pOwner)
             : base(pWorld)
@@ -83,6 +84,9 @@ namespace Assypeli
 
         public virtual void Explode()
         {
+            // Several limbs entering the ring in one step would otherwise blow it up once each.
+            if (exploded) { return; }
+            exploded = true;
 
             // Ragdolls among the fixtures reached by the blast each take a 0.03 hit credited to
             // the owner.

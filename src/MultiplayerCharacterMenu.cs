@@ -165,7 +165,7 @@ namespace Assypeli
             }
             
             //if hit : if selection == last item then hide
-            if(App.Input.KeyHit(select) || App.Input.ButtonReleased(Buttons.A, PlayerIndex.One) || App.Input.ButtonReleased(Buttons.A, PlayerIndex.Two))
+            if(App.Input.KeyHit(select) || App.Input.ButtonReleased(Buttons.A, playerContext.Index))
             {
                 if (selection == menuLines.Length - 1)
                 {

@@ -30,6 +30,7 @@ namespace Assypeli
 
         public void Hide()
         {
+            Level.GetPointer().Enabled = true;
             App.Input.Flush();
             Visible = false;
             Enabled = false;

@@ -69,8 +69,8 @@ namespace Assypeli
 
             index = pIndex;
             Controlmethod = GameSettings.PlayerControlMethod[pIndex];
-            // Each player gets a 400-pixel-wide column, so player 1's viewport starts at x = 400.
-            Camera = new Camera(1f, new Rectangle(400 * pIndex, 0, 400, 480), 1f, 2f);
+            // Each player gets a 320-pixel-wide half, so player 1's viewport starts at x = 320.
+            Camera = new Camera(1f, new Rectangle(320 * pIndex, 0, 320, 400), 1f, 2f);
             Camera.Type = CameraType.FillScreen;
             Camera.AddToScene(1);
             Camera.Transform.Position = new Vector3(0f, 0f, 1f);

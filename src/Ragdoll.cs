@@ -151,9 +151,9 @@ namespace Assypeli
         {
             if (soundLimiters[0] <= 0)
             {
-                // Next(3, 6) picks clip 3, 4 or 5. Physics positions are in metres, and
+                // Next(3, 7) picks clip 3 to 6. Physics positions are in metres, and
                 // multiplying by 64 gives the pixel space the audio player works in.
-                App.AudioPlayer.PlaySound(soundClips[App.Random.Next(3, 6)], Limbs[0].Position * 64f, pVolume, 0, 64, 1);
+                App.AudioPlayer.PlaySound(soundClips[App.Random.Next(3, 7)], Limbs[0].Position * 64f, pVolume, 0, 64, 1);
                 soundLimiters[0] = .5f;
             }
         }
@@ -187,8 +187,8 @@ namespace Assypeli
         {
             if (soundLimiters[4] <= 0)
             {
-                // Next(9, 13) picks clip 9 to 12.
-                App.AudioPlayer.PlaySound(soundClips[App.Random.Next(9, 13)], Limbs[0].Position * 64f, 1f, 0, 100, 1);
+                // Next(9, 14) picks clip 9 to 13.
+                App.AudioPlayer.PlaySound(soundClips[App.Random.Next(9, 14)], Limbs[0].Position * 64f, 1f, 0, 100, 1);
                 soundLimiters[4] = .5f;
             }
         }
@@ -236,7 +236,7 @@ namespace Assypeli
             }
 
             // Sized for the 16 core limbs. Tentacle indices are kept out of it by the "<= 15"
-            // checks in TakeHit.
+            // checks in TakeHit and rJointBroken.
             limbConnected = new bool[16];
             for (int i = 0; i < 16; i++)
             {
@@ -891,8 +891,8 @@ namespace Assypeli
 
             EnableBlood(Limbs.IndexOf(j.BodyA));
             EnableBlood(Limbs.IndexOf(j.BodyB));
-            // The child body (BodyB) is always marked disconnected.
-            limbConnected[Limbs.IndexOf(j.BodyB)] = false;
+            // The child body (BodyB) is marked disconnected, unless it is a tentacle.
+            if (Limbs.IndexOf(j.BodyB) <= 15) { limbConnected[Limbs.IndexOf(j.BodyB)] = false; }
             GibSound();
         }
 
@@ -1129,6 +1129,7 @@ namespace Assypeli
             revoluteJoints.Clear();
             angleJoints.Clear();
             jetpackSmoke.DeleteDelayed();
+            jetpackSound.Dispose();
             base.OnDelete();
         }
 

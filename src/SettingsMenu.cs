@@ -41,7 +41,7 @@ namespace Assypeli
             switch (selection)
             {
                 case 0:
-                    if (App.Input.KeyHit(Keys.Left) || App.Input.KeyHit(Keys.Right))
+                    if (App.Input.KeyHit(Keys.Left) || App.Input.KeyHit(Keys.Right) || App.Input.DPadRightHit() || App.Input.DPadLeftHit())
                     {
                         App.AudioPlayer.PlaySound(SwitchSound);
                         // Left and right both toggle, because only two control methods exist.

@@ -708,6 +708,14 @@ namespace Assypeli
             }
         }
         
+        public override void OnDelete()
+        {
+            // The laser's smoke and the looping sound go with the gun.
+            if (laserSmoke != null) { laserSmoke.DeleteDelayed(); }
+            if (loopSound != null) { loopSound.Dispose(); }
+            base.OnDelete();
+        }
+
         protected override void LateUpdate(float dt)
         {
             minigun_barrel_rotation_speed *= .99f;

@@ -228,10 +228,10 @@ namespace Assypeli.Editor
                         if (App.Input.MouseDown(MouseButton.MOUSE_LEFT))
                         {
                             // PosToIndex flattens the world position into a row-major tile index
-                            // with this.width as the row length. Positions outside the map can
-                            // give an index past either end of the array, and the try/catch below
-                            // drops those writes.
-                            int n = Calculator.PosToIndex(MouseWorldPosition, this.width);
+                            // with this.width as the row length. A position left or right of the
+                            // map gets -1 and one above or below it an index past either end of
+                            // the array; the try/catch below drops those writes.
+                            int n = (MouseWorldPosition.X >= 0 && MouseWorldPosition.X < this.width * 32) ? Calculator.PosToIndex(MouseWorldPosition, this.width) : -1;
                             if (App.Input.KeyDown(Keys.LeftAlt))
                             {
                                 try
@@ -297,14 +297,17 @@ namespace Assypeli.Editor
                         // mouse down
                         if (App.Input.MouseDown(MouseButton.MOUSE_LEFT))
                         {
-                            int n = Calculator.PosToIndex(MouseWorldPosition, this.width);
+                            int n = (MouseWorldPosition.X >= 0 && MouseWorldPosition.X < this.width * 32) ? Calculator.PosToIndex(MouseWorldPosition, this.width) : -1;
                             if (App.Input.KeyDown(Keys.LeftAlt))
                             {
-                                // Unlike the floor branch, this read has no try/catch. An
-                                // Alt+click outside the wall array throws here instead of being
-                                // ignored.
-                                this.selectedTileIndex = this.wallLayer[n].X;
-                                this.tileRotation = this.wallLayer[n].Y;
+                                try
+                                {
+                                    this.selectedTileIndex = this.wallLayer[n].X;
+                                    this.tileRotation = this.wallLayer[n].Y;
+                                }
+                                catch
+                                {
+                                }
                             }
                             try
                             {
@@ -317,7 +320,7 @@ namespace Assypeli.Editor
                         }
                         if (App.Input.MouseDown(MouseButton.MOUSE_RIGHT))
                         {
-                            int n = Calculator.PosToIndex(MouseWorldPosition, this.width);
+                            int n = (MouseWorldPosition.X >= 0 && MouseWorldPosition.X < this.width * 32) ? Calculator.PosToIndex(MouseWorldPosition, this.width) : -1;
                             try
                             {
                                 // A wall X of -1 marks an empty cell. DrawTiles skips any wall
@@ -336,7 +339,7 @@ namespace Assypeli.Editor
                     #region DecalEditing
                     case EditMode.Decal:
                         // mousewheel scale
-                        this.decalScale = MathHelper.Clamp(1.0f + App.Input.ScrollWheel * .001f, .1f, 3f);
+                        this.decalScale = MathHelper.Clamp(this.decalScale + App.Input.ScrollWheelDelta * .001f, .1f, 3f);
 
                         // value change
                         if (App.Input.KeyHit(Keys.Z))
@@ -763,7 +766,7 @@ namespace Assypeli.Editor
                     case EditMode.Decal:
                         App.Renderer.DrawString(this.guiFont, string.Format(
                             "WASD                Move camera\n" +
-                            "Mouse wheel         Scale" +
+                            "Mouse wheel         Scale\n" +
                             "Mouse1 / Mouse2     Place / remove decal\n" +
                             "Arrows, left shift  Rotate \n"+
                             "R                   Reset rotation\n" +
@@ -919,7 +922,7 @@ namespace Assypeli.Editor
         {
             // The path is relative to the working directory and lowercased. ReadFile lowercases
             // too, so a level round-trips by name. A null name makes ToLower throw.
-            StreamWriter writer = new StreamWriter("levels/" + filename.ToLower() + ".lvl");
+            using StreamWriter writer = new StreamWriter("levels/" + filename.ToLower() + ".lvl");
             
             // WIDTH
             writer.WriteLine(string.Format("{0}|{1}", this.width, this.height));
@@ -986,7 +989,7 @@ namespace Assypeli.Editor
 
         public void ReadFile(string filename)
         {
-            StreamReader reader = new StreamReader("levels/" + filename.ToLower() + ".lvl");
+            using StreamReader reader = new StreamReader("levels/" + filename.ToLower() + ".lvl");
             
             // size
             string[] lineArray = reader.ReadLine().Split('|');

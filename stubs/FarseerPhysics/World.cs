@@ -265,6 +265,13 @@ namespace FarseerPhysics.Dynamics
         private List<Body> Near(Vector2 min, Vector2 max)
         {
             var result = new List<Body>(moving);
+            // A box of more cells than there are bodies (the path of a body flung very fast)
+            // takes every body instead of walking its cells.
+            if ((max.X - min.X) / CellSize * ((max.Y - min.Y) / CellSize) > bodies.Count)
+            {
+                result.AddRange(bodies.FindAll(b => b.BodyType != BodyType.Dynamic));
+                return result;
+            }
             stamp++;
             foreach (var cell in Cells(min, max))
             {

@@ -51,6 +51,14 @@ namespace Gamelib
         }
 
         /// <summary>
+        /// Gives one pad a state for the frame that a Feed has just started, for tests.
+        /// </summary>
+        internal void Feed(PlayerIndex pPlayer, GamePadState pPad)
+        {
+            pads[(int)pPlayer] = pPad;
+        }
+
+        /// <summary>
         /// Makes the last states equal the current ones, so no hit or release counts until the
         /// next change.
         /// </summary>

@@ -62,5 +62,38 @@ namespace Assypeli.Tests
                 App.SceneManager.ActivateScene(Main.SCENE_MENU);
             }
         }
+
+        [Fact]
+        public void AltClickAboveTheMapInWallModeChangesNothing()
+        {
+            Scene scene = App.SceneManager.GetScene(Main.SCENE_EDITOR);
+            LevelEditor editor = (LevelEditor)scene.GetObject(typeof(LevelEditor), 0);
+            GameObject menu = scene.GetObject(typeof(EditorMenu), 0);
+            App.SceneManager.DeactivateScene(Main.SCENE_MENU);
+            App.SceneManager.ActivateScene(Main.SCENE_EDITOR);
+            editor.ClearLevel(16);
+            menu.Enabled = false;
+            editor.Enabled = true;
+            try
+            {
+                game.Tap(Keys.F3);
+                // The window's top edge is 90 world pixels above the map.
+                App.Input.Feed(new MouseState(400, 0, 0, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released), Keys.LeftAlt);
+                App.SceneManager.Update(1 / 60f);
+                App.Input.Feed(new MouseState());
+
+                editor.WriteFile("alttest");
+                string[] walls = File.ReadAllLines("levels/alttest.lvl")[4].Split('*');
+                Assert.All(walls[..^1], w => Assert.Equal("-1|0", w));
+            }
+            finally
+            {
+                File.Delete("levels/alttest.lvl");
+                editor.Enabled = false;
+                menu.Enabled = true;
+                App.SceneManager.DeactivateScene(Main.SCENE_EDITOR);
+                App.SceneManager.ActivateScene(Main.SCENE_MENU);
+            }
+        }
     }
 }

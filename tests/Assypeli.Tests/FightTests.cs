@@ -86,6 +86,26 @@ namespace Assypeli.Tests
         }
 
         [Fact]
+        public void ATentaclePulledOffAHunterComesOff()
+        {
+            game.OpenGame();
+            Player hunter = game.Player(0);
+            hunter.CharacterTextureName = "Hunter";
+            hunter.Respawn();
+            Ragdoll ragdoll = hunter.Character;
+
+            // Limb 16, the first segment of the first tentacle, is torn away from the head (limb 3).
+            Vector2 away = Vector2.Normalize(ragdoll.Limbs[16].Position - ragdoll.Limbs[3].Position);
+            ragdoll.Limbs[16].ApplyForce(away * 5000f);
+            for (int i = 0; i < 30; i++)
+            {
+                game.Frame();
+            }
+
+            Assert.True(Vector2.Distance(ragdoll.Limbs[16].Position, ragdoll.Limbs[3].Position) > 0.5f);
+        }
+
+        [Fact]
         public void EmpBesideADroppedGunPassesOverItAndEmptiesTheOtherPlayersClip()
         {
             game.StartGame();

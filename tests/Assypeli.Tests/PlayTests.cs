@@ -54,5 +54,23 @@ namespace Assypeli.Tests
             Assert.True(App.SceneManager.GetScene(Main.SCENE_MENU).Active);
             Assert.False(scene.Active);
         }
+
+        [Fact]
+        public void APadsAConfirmsOnlyItsOwnPlayersMenu()
+        {
+            game.OpenGame();
+
+            // Both menus have "PLAY!" selected; the second player presses and lets go of A.
+            App.Input.Feed();
+            App.Input.Feed(PlayerIndex.Two, new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Buttons.A));
+            App.SceneManager.Update(1 / 60f);
+            App.Input.Feed();
+            App.Input.Feed(PlayerIndex.Two, new GamePadState());
+            App.SceneManager.Update(1 / 60f);
+
+            Assert.False(game.Player(0).GameStarted);
+            Assert.True(game.Player(1).GameStarted);
+            game.Tap(Keys.Escape);
+        }
     }
 }

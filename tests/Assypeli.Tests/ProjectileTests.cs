@@ -91,6 +91,20 @@ namespace Assypeli.Tests
         }
 
         [Fact]
+        public void MineUnderARagdollExplodesOnce()
+        {
+            Scene scene = App.SceneManager.GetScene(Main.SCENE_GAME);
+            ParticleSystem[] before = scene.Objects.OfType<ParticleSystem>().ToArray();
+
+            // The trigger ring reaches many of the ragdoll's limbs in the same step.
+            new Mine(level.World, victim.Character.Position * 64, Vector2.Zero, shooter);
+            game.Frame();
+
+            // One blast makes one fire and one smoke system.
+            Assert.Equal(2, scene.Objects.OfType<ParticleSystem>().Except(before).Count());
+        }
+
+        [Fact]
         public void FlameBurnsRagdollWithoutBleeding()
         {
             Ragdoll target = victim.Character;
