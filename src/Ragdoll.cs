@@ -801,9 +801,8 @@ namespace Assypeli
 
         private void killInstantly(Joint j, float f)
         {
-            // Runs only once, because dead latches. A ragdoll with no Player never dies through
-            // this path.
-            if (!dead && this.Player != null)
+            // Runs only once, because dead latches, with or without a Player.
+            if (!dead)
             {
                 if (killer != null)
                 {
@@ -825,7 +824,7 @@ namespace Assypeli
                 }
                 DisableAllMuscles();
                 dead = true; DropGun();
-                this.Player.Deaths += 1;
+                if (this.Player != null) this.Player.Deaths += 1;
             }
         }
 
