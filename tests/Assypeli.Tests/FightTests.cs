@@ -67,6 +67,28 @@ namespace Assypeli.Tests
         }
 
         [Fact]
+        public void AnIncapacitatorDartReachesTheOtherPlayerAndMakesHimDropHisGun()
+        {
+            game.StartGame();
+            Player shooter = game.Player(0), target = game.Player(1);
+            shooter.SetWeapons(18);
+            for (int i = 0; i < 60; i++)
+            {
+                game.Frame();
+            }
+            Weapon gun = GunOf(shooter), targetGun = GunOf(target);
+            Move(target.Character, targetGun, 1, gun.Body.Position + Calculator.RadToV2(gun.Body.Rotation) * 0.8f);
+
+            // The dart's start force carries it there within half a second.
+            Keys fire = GameSettings.KeyboardControls[0, Player.KEYS_WEAPFIRE];
+            for (int i = 0; i < 30 && targetGun.Owner != null; i++)
+            {
+                game.Frame(fire);
+            }
+            Assert.Null(targetGun.Owner);
+        }
+
+        [Fact]
         public void ALimbPulledPastItsJointsBreakpointComesOff()
         {
             game.StartGame();
