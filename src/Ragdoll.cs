@@ -46,7 +46,7 @@ namespace Assypeli
         /// <summary>
         /// Source rectangles in bodyFrames. These index the sprite sheet, not Limbs.
         /// </summary>
-        private const int frame_gead = 0;
+        private const int frame_head = 0;
         private const int frame_chest = 1;
         private const int frame_arse = 2;
         private const int frame_leg_upper = 3;
@@ -1211,7 +1211,7 @@ namespace Assypeli
                 // The head sprite uses the rotation of the upper chest (Limbs[2]), not the head
                 // body, in every pass.
                 App.Renderer.DrawTexture(tex, (Limbs[3].Position * 32.0f * 2) + shadowOffset, 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_gead], Color.Black * shadowIntensity, Limbs[2].Rotation, (new Vector2(0.55f) * shadowScale) * SCALE *2, new Vector2(0.5f, 0.5f));
+                    (System.Nullable<Rectangle>)bodyFrames[frame_head], Color.Black * shadowIntensity, Limbs[2].Rotation, (new Vector2(0.55f) * shadowScale) * SCALE *2, new Vector2(0.5f, 0.5f));
 
                 string s = TextureName;
                 switch(s)
@@ -1257,7 +1257,7 @@ namespace Assypeli
                 App.Renderer.DrawTexture(tex, (Limbs[1].Position * 64.0f), 
                 (System.Nullable<Rectangle>)bodyFrames[frame_chest], Color.White, Limbs[1].Rotation, (new Vector2(0.55f) * SCALE)*tmult, new Vector2(0.5f, 0.4f));
                 App.Renderer.DrawTexture(tex, (Limbs[3].Position * 64.0f), 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_gead], Color.White, Limbs[2].Rotation, (new Vector2(0.55f) * SCALE)*tmult, new Vector2(0.5f, 0.5f));
+                    (System.Nullable<Rectangle>)bodyFrames[frame_head], Color.White, Limbs[2].Rotation, (new Vector2(0.55f) * SCALE)*tmult, new Vector2(0.5f, 0.5f));
 
                 App.Renderer.DrawTexture(tex, (Limbs[6].Position * 64.0f), 
                     (System.Nullable<Rectangle>)bodyFrames[frame_arm_lower], Color.White, Limbs[6].Rotation, (new Vector2(0.5f, 0.75f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
@@ -1328,7 +1328,7 @@ namespace Assypeli
                 App.Renderer.DrawNormal(tex, (Limbs[1].Position * 64.0f),
                     (System.Nullable<Rectangle>)bodyFrames[frame_chest], Color.White, Limbs[1].Rotation, (new Vector2(0.55f) * SCALE) * tmult, new Vector2(0.5f, 0.4f), SpriteEffects.None);
                 App.Renderer.DrawNormal(tex, (Limbs[3].Position * 64.0f),
-                    (System.Nullable<Rectangle>)bodyFrames[frame_gead], Color.White, Limbs[2].Rotation, (new Vector2(0.55f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.None);
+                    (System.Nullable<Rectangle>)bodyFrames[frame_head], Color.White, Limbs[2].Rotation, (new Vector2(0.55f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.None);
             }
              
             base.Draw(pPass);

@@ -78,7 +78,7 @@ namespace Assypeli
             new Rectangle(29, 26, 27, 10),
             new Rectangle(69, 40, 22, 13),
             new Rectangle(29, 51, 30, 11),
-            new Rectangle(0, sfx_weapon_ready, 29, 11),
+            new Rectangle(0, 26, 29, 11),
             new Rectangle(113, 27, 13, 9),
             new Rectangle(102, 15, 19, 12),
             new Rectangle(91, 40, 30, 13),
@@ -89,7 +89,7 @@ namespace Assypeli
             new Rectangle(56, 27, 29, 13),
             new Rectangle(93, 66, 35, 12),
 
-            new Rectangle(0, 49, sfx_shotgun_pump, 12),
+            new Rectangle(0, 49, 24, 12),
             new Rectangle(0, 61, 23, 13),
         };
 
