@@ -61,7 +61,7 @@ namespace Assypeli
                     target.Incapacitate(5f, owner);
                     hasHit = true;
                     // After the hit, group 0 clears the owner filter.
-                    Body.FixtureList[0].CollisionFilter.CollisionGroup = (short)0;
+                    Body.FixtureList[0].CollisionFilter.CollisionGroup = 0;
                     // The distance joint fastens the dart to the victim so it rides along.
                     FarseerPhysics.Factories.JointFactory.CreateDistanceJoint(
                         World, f0.Body, f1.Body, Vector2.Zero, Vector2.Zero);

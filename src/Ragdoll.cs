@@ -457,7 +457,7 @@ namespace Assypeli
                         bjoint.Softness = 0.9f;
                         // Rest angles fan out from -0.84 rad to +0.70 rad across the twelve
                         // tentacles.
-                        bjoint.TargetAngle = (float)(tentacle - 6) * 0.14f;
+                        bjoint.TargetAngle = (tentacle - 6) * 0.14f;
                         angleJoints.Add(bjoint);
                     }
                 }
@@ -543,7 +543,7 @@ namespace Assypeli
                 bleedviz.Priority = 1;
                 bleedviz.ParticlesPerEmit = 8;
                 
-                it.UserData = (object) bleedviz;
+                it.UserData = bleedviz;
             }
                         
         }
@@ -1175,43 +1175,43 @@ namespace Assypeli
                 Vector2 shadowOffset = Renderer.SHADOW_OFFSET;
 
                 App.Renderer.DrawTexture(tex, (Limbs[6].Position * 32.0f * 2) + shadowOffset,
-                    (System.Nullable<Rectangle>)bodyFrames[frame_arm_lower], Color.Black * shadowIntensity, Limbs[6].Rotation, (new Vector2(0.65f) * shadowScale) * SCALE * 2, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
+                    bodyFrames[frame_arm_lower], Color.Black * shadowIntensity, Limbs[6].Rotation, (new Vector2(0.65f) * shadowScale) * SCALE * 2, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
                 App.Renderer.DrawTexture(tex, (Limbs[7].Position * 32.0f * 2) + shadowOffset, 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_arm_lower], Color.Black * shadowIntensity, Limbs[7].Rotation, (new Vector2(0.65f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.5f));
+                    bodyFrames[frame_arm_lower], Color.Black * shadowIntensity, Limbs[7].Rotation, (new Vector2(0.65f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.5f));
 
                 App.Renderer.DrawTexture(tex, (Limbs[4].Position * 32.0f * 2) + shadowOffset, 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_arm_upper], Color.Black * shadowIntensity, Limbs[4].Rotation, (new Vector2(0.65f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
+                    bodyFrames[frame_arm_upper], Color.Black * shadowIntensity, Limbs[4].Rotation, (new Vector2(0.65f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
                 App.Renderer.DrawTexture(tex, (Limbs[5].Position * 32.0f * 2) + shadowOffset, 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_arm_upper], Color.Black * shadowIntensity, Limbs[5].Rotation, (new Vector2(0.65f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.5f)); 
+                    bodyFrames[frame_arm_upper], Color.Black * shadowIntensity, Limbs[5].Rotation, (new Vector2(0.65f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.5f)); 
 
                 App.Renderer.DrawTexture(tex, (Limbs[8].Position * 32.0f * 2) + shadowOffset, 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_palm], Color.Black * shadowIntensity, Limbs[8].Rotation, (new Vector2(0.65f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
+                    bodyFrames[frame_palm], Color.Black * shadowIntensity, Limbs[8].Rotation, (new Vector2(0.65f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
                 App.Renderer.DrawTexture(tex, (Limbs[9].Position * 32.0f * 2) + shadowOffset, 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_palm], Color.Black * shadowIntensity, Limbs[9].Rotation, (new Vector2(0.65f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.5f)); 
+                    bodyFrames[frame_palm], Color.Black * shadowIntensity, Limbs[9].Rotation, (new Vector2(0.65f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.5f)); 
 
                 App.Renderer.DrawTexture(tex, (Limbs[12].Position * 32.0f * 2) + shadowOffset, 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_leg_lower], Color.Black * shadowIntensity, Limbs[12].Rotation, (new Vector2(0.8f, 0.75f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
+                    bodyFrames[frame_leg_lower], Color.Black * shadowIntensity, Limbs[12].Rotation, (new Vector2(0.8f, 0.75f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
                 App.Renderer.DrawTexture(tex, (Limbs[13].Position * 32.0f * 2) + shadowOffset, 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_leg_lower], Color.Black * shadowIntensity, Limbs[13].Rotation, (new Vector2(0.8f, 0.75f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.5f)); 
+                    bodyFrames[frame_leg_lower], Color.Black * shadowIntensity, Limbs[13].Rotation, (new Vector2(0.8f, 0.75f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.5f)); 
 
                 App.Renderer.DrawTexture(tex, (Limbs[10].Position * 32.0f * 2) + shadowOffset, 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_leg_upper], Color.Black * shadowIntensity, Limbs[10].Rotation, (new Vector2(0.8f, 0.75f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
+                    bodyFrames[frame_leg_upper], Color.Black * shadowIntensity, Limbs[10].Rotation, (new Vector2(0.8f, 0.75f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
                 App.Renderer.DrawTexture(tex, (Limbs[11].Position * 32.0f * 2) + shadowOffset, 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_leg_upper], Color.Black * shadowIntensity, Limbs[11].Rotation, (new Vector2(0.8f, 0.75f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.5f)); 
+                    bodyFrames[frame_leg_upper], Color.Black * shadowIntensity, Limbs[11].Rotation, (new Vector2(0.8f, 0.75f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.5f)); 
 
                 App.Renderer.DrawTexture(tex, (Limbs[14].Position * 32.0f * 2) + shadowOffset, 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_boot], Color.Black * shadowIntensity, Limbs[14].Rotation, (new Vector2(0.8f, 0.75f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
+                    bodyFrames[frame_boot], Color.Black * shadowIntensity, Limbs[14].Rotation, (new Vector2(0.8f, 0.75f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
                 App.Renderer.DrawTexture(tex, (Limbs[15].Position * 32.0f * 2) + shadowOffset, 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_boot], Color.Black * shadowIntensity, Limbs[15].Rotation, (new Vector2(0.8f, 0.75f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.5f)); 
+                    bodyFrames[frame_boot], Color.Black * shadowIntensity, Limbs[15].Rotation, (new Vector2(0.8f, 0.75f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.5f)); 
                 
                 App.Renderer.DrawTexture(tex, (Limbs[0].Position * 32.0f * 2) + shadowOffset, 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_arse], Color.Black * shadowIntensity, Limbs[0].Rotation, (new Vector2(0.5f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.35f));
+                    bodyFrames[frame_arse], Color.Black * shadowIntensity, Limbs[0].Rotation, (new Vector2(0.5f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.35f));
                 App.Renderer.DrawTexture(tex, (Limbs[1].Position * 32.0f * 2) + shadowOffset, 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_chest], Color.Black * shadowIntensity, Limbs[1].Rotation, (new Vector2(0.55f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.4f));
+                    bodyFrames[frame_chest], Color.Black * shadowIntensity, Limbs[1].Rotation, (new Vector2(0.55f) * shadowScale) * SCALE*2, new Vector2(0.5f, 0.4f));
                 // The head sprite uses the rotation of the upper chest (Limbs[2]), not the head
                 // body, in every pass.
                 App.Renderer.DrawTexture(tex, (Limbs[3].Position * 32.0f * 2) + shadowOffset, 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_head], Color.Black * shadowIntensity, Limbs[2].Rotation, (new Vector2(0.55f) * shadowScale) * SCALE *2, new Vector2(0.5f, 0.5f));
+                    bodyFrames[frame_head], Color.Black * shadowIntensity, Limbs[2].Rotation, (new Vector2(0.55f) * shadowScale) * SCALE *2, new Vector2(0.5f, 0.5f));
 
                 string s = TextureName;
                 switch(s)
@@ -1222,7 +1222,7 @@ namespace Assypeli
                         for (int i = 16; i < Limbs.Count; i++)
                         {
                             App.Renderer.DrawTexture(tex, Limbs[i].Position * 64.0f, 
-                            (System.Nullable<Rectangle>)new Rectangle(42, 33, 4, 6), Color.White, Limbs[i].Rotation,
+                            new Rectangle(42, 33, 4, 6), Color.White, Limbs[i].Rotation,
                             new Vector2(0.65f * (5.0f - (i % 4)) * 0.4f, 0.65f) * tmult, new Vector2(0.5f, 0.5f));
 
                         }
@@ -1233,41 +1233,41 @@ namespace Assypeli
                 App.Renderer.DrawLight(new Renderer.PointLight(Limbs[3].Position * 64f, 150.0f, 2.0f, 4, Color.Silver.ToVector3()));
                 
                 App.Renderer.DrawTexture(tex, (Limbs[4].Position * 64.0f), 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_arm_upper], Color.White, Limbs[4].Rotation, (new Vector2(0.55f, 0.75f) * SCALE)*tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
+                    bodyFrames[frame_arm_upper], Color.White, Limbs[4].Rotation, (new Vector2(0.55f, 0.75f) * SCALE)*tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
                 App.Renderer.DrawTexture(tex, (Limbs[5].Position * 64.0f), 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_arm_upper], Color.White, Limbs[5].Rotation, (new Vector2(0.55f, 0.75f) * SCALE)*tmult, new Vector2(0.5f, 0.5f));                      
+                    bodyFrames[frame_arm_upper], Color.White, Limbs[5].Rotation, (new Vector2(0.55f, 0.75f) * SCALE)*tmult, new Vector2(0.5f, 0.5f));                      
 
                 App.Renderer.DrawTexture(tex, (Limbs[12].Position * 64.0f), 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_leg_lower], Color.White, Limbs[12].Rotation, (new Vector2(0.8f, 0.65f) * SCALE)*tmult, new Vector2(0.5f, 0.5f));
+                    bodyFrames[frame_leg_lower], Color.White, Limbs[12].Rotation, (new Vector2(0.8f, 0.65f) * SCALE)*tmult, new Vector2(0.5f, 0.5f));
                 App.Renderer.DrawTexture(tex, (Limbs[13].Position * 64.0f), 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_leg_lower], Color.White, Limbs[13].Rotation, (new Vector2(0.8f, 0.65f) * SCALE)*tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
+                    bodyFrames[frame_leg_lower], Color.White, Limbs[13].Rotation, (new Vector2(0.8f, 0.65f) * SCALE)*tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
 
                 App.Renderer.DrawTexture(tex, (Limbs[10].Position * 64.0f), 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_leg_upper], Color.White, Limbs[10].Rotation, (new Vector2(0.8f, 0.65f) * SCALE)*tmult, new Vector2(0.5f, 0.5f));
+                    bodyFrames[frame_leg_upper], Color.White, Limbs[10].Rotation, (new Vector2(0.8f, 0.65f) * SCALE)*tmult, new Vector2(0.5f, 0.5f));
                 App.Renderer.DrawTexture(tex, (Limbs[11].Position * 64.0f), 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_leg_upper], Color.White, Limbs[11].Rotation, (new Vector2(0.8f, 0.65f) * SCALE)*tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
+                    bodyFrames[frame_leg_upper], Color.White, Limbs[11].Rotation, (new Vector2(0.8f, 0.65f) * SCALE)*tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
 
                 App.Renderer.DrawTexture(tex, (Limbs[14].Position * 64.0f), 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_boot], Color.White, Limbs[14].Rotation, (new Vector2(0.8f, 0.75f) * SCALE)*tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
+                    bodyFrames[frame_boot], Color.White, Limbs[14].Rotation, (new Vector2(0.8f, 0.75f) * SCALE)*tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
                 App.Renderer.DrawTexture(tex, (Limbs[15].Position * 64.0f), 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_boot], Color.White, Limbs[15].Rotation, (new Vector2(0.8f, 0.75f) * SCALE)*tmult, new Vector2(0.5f, 0.5f)); 
+                    bodyFrames[frame_boot], Color.White, Limbs[15].Rotation, (new Vector2(0.8f, 0.75f) * SCALE)*tmult, new Vector2(0.5f, 0.5f)); 
 
                 App.Renderer.DrawTexture(tex, (Limbs[0].Position * 64.0f), 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_arse], Color.White, Limbs[0].Rotation, (new Vector2(0.5f) * SCALE)*tmult, new Vector2(0.5f, 0.35f));
+                    bodyFrames[frame_arse], Color.White, Limbs[0].Rotation, (new Vector2(0.5f) * SCALE)*tmult, new Vector2(0.5f, 0.35f));
                 App.Renderer.DrawTexture(tex, (Limbs[1].Position * 64.0f), 
-                (System.Nullable<Rectangle>)bodyFrames[frame_chest], Color.White, Limbs[1].Rotation, (new Vector2(0.55f) * SCALE)*tmult, new Vector2(0.5f, 0.4f));
+                bodyFrames[frame_chest], Color.White, Limbs[1].Rotation, (new Vector2(0.55f) * SCALE)*tmult, new Vector2(0.5f, 0.4f));
                 App.Renderer.DrawTexture(tex, (Limbs[3].Position * 64.0f), 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_head], Color.White, Limbs[2].Rotation, (new Vector2(0.55f) * SCALE)*tmult, new Vector2(0.5f, 0.5f));
+                    bodyFrames[frame_head], Color.White, Limbs[2].Rotation, (new Vector2(0.55f) * SCALE)*tmult, new Vector2(0.5f, 0.5f));
 
                 App.Renderer.DrawTexture(tex, (Limbs[6].Position * 64.0f), 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_arm_lower], Color.White, Limbs[6].Rotation, (new Vector2(0.5f, 0.75f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
+                    bodyFrames[frame_arm_lower], Color.White, Limbs[6].Rotation, (new Vector2(0.5f, 0.75f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
                 App.Renderer.DrawTexture(tex, (Limbs[7].Position * 64.0f), 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_arm_lower], Color.White, Limbs[7].Rotation, (new Vector2(0.5f,0.75f) * SCALE) * tmult, new Vector2(0.5f, 0.5f)); 
+                    bodyFrames[frame_arm_lower], Color.White, Limbs[7].Rotation, (new Vector2(0.5f,0.75f) * SCALE) * tmult, new Vector2(0.5f, 0.5f)); 
 
                 App.Renderer.DrawTexture(tex, (Limbs[8].Position * 64.0f), 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_palm], Color.White, Limbs[8].Rotation, (new Vector2(0.65f) * SCALE)*tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
+                    bodyFrames[frame_palm], Color.White, Limbs[8].Rotation, (new Vector2(0.65f) * SCALE)*tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
                 App.Renderer.DrawTexture(tex, (Limbs[9].Position * 64.0f), 
-                    (System.Nullable<Rectangle>)bodyFrames[frame_palm], Color.White, Limbs[9].Rotation, (new Vector2(0.65f) * SCALE)*tmult, new Vector2(0.5f, 0.5f)); 
+                    bodyFrames[frame_palm], Color.White, Limbs[9].Rotation, (new Vector2(0.65f) * SCALE)*tmult, new Vector2(0.5f, 0.5f)); 
                 if (electricShockFlash > 0)
                 {
                     App.Renderer.DrawLight(new Renderer.PointLight(Limbs[0].Position * 64f, electricShockFlash * 80.0f, electricShockFlash * 6.0f, 4, Color.Cyan.ToVector3()));
@@ -1284,7 +1284,7 @@ namespace Assypeli
                         for (int i = 16; i < Limbs.Count; i++)
                         {
                             App.Renderer.DrawTexture(tex, Limbs[i].Position * 64.0f,
-                            (System.Nullable<Rectangle>)new Rectangle(42, 33, 4, 6), Color.White, Limbs[i].Rotation,
+                            new Rectangle(42, 33, 4, 6), Color.White, Limbs[i].Rotation,
                             new Vector2(0.65f * (5.0f - (i % 4)) * 0.4f, 0.65f) * tmult, new Vector2(0.5f, 0.5f));
 
                         }
@@ -1293,42 +1293,42 @@ namespace Assypeli
 
                 // Ogle normal maps
                 App.Renderer.DrawNormal(tex, (Limbs[6].Position * 64.0f),
-                    (System.Nullable<Rectangle>)bodyFrames[frame_arm_lower], Color.White, Limbs[6].Rotation, (new Vector2(0.65f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
+                    bodyFrames[frame_arm_lower], Color.White, Limbs[6].Rotation, (new Vector2(0.65f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
                 App.Renderer.DrawNormal(tex, (Limbs[7].Position * 64.0f),
-                    (System.Nullable<Rectangle>)bodyFrames[frame_arm_lower], Color.White, Limbs[7].Rotation, (new Vector2(0.65f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.None);
+                    bodyFrames[frame_arm_lower], Color.White, Limbs[7].Rotation, (new Vector2(0.65f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.None);
                                  
                 App.Renderer.DrawNormal(tex, (Limbs[4].Position * 64.0f),
-                    (System.Nullable<Rectangle>)bodyFrames[frame_arm_upper], Color.White, Limbs[4].Rotation, (new Vector2(0.65f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
+                    bodyFrames[frame_arm_upper], Color.White, Limbs[4].Rotation, (new Vector2(0.65f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
                 App.Renderer.DrawNormal(tex, (Limbs[5].Position * 64.0f),
-                    (System.Nullable<Rectangle>)bodyFrames[frame_arm_upper], Color.White, Limbs[5].Rotation, (new Vector2(0.65f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.None);
+                    bodyFrames[frame_arm_upper], Color.White, Limbs[5].Rotation, (new Vector2(0.65f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.None);
 
                 App.Renderer.DrawNormal(tex, (Limbs[8].Position * 64.0f),
-                    (System.Nullable<Rectangle>)bodyFrames[frame_palm], Color.White, Limbs[8].Rotation, (new Vector2(0.65f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
+                    bodyFrames[frame_palm], Color.White, Limbs[8].Rotation, (new Vector2(0.65f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
                 App.Renderer.DrawNormal(tex, (Limbs[9].Position * 64.0f),
-                    (System.Nullable<Rectangle>)bodyFrames[frame_palm], Color.White, Limbs[9].Rotation, (new Vector2(0.65f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.None);
+                    bodyFrames[frame_palm], Color.White, Limbs[9].Rotation, (new Vector2(0.65f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.None);
                                
                 App.Renderer.DrawNormal(tex, (Limbs[12].Position * 64.0f),
-                    (System.Nullable<Rectangle>)bodyFrames[frame_leg_lower], Color.White, Limbs[12].Rotation, (new Vector2(0.8f, 0.65f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.None);
+                    bodyFrames[frame_leg_lower], Color.White, Limbs[12].Rotation, (new Vector2(0.8f, 0.65f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.None);
                 App.Renderer.DrawNormal(tex, (Limbs[13].Position * 64.0f),
-                    (System.Nullable<Rectangle>)bodyFrames[frame_leg_lower], Color.White, Limbs[13].Rotation, (new Vector2(0.8f, 0.65f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
+                    bodyFrames[frame_leg_lower], Color.White, Limbs[13].Rotation, (new Vector2(0.8f, 0.65f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
 
                 App.Renderer.DrawNormal(tex, (Limbs[10].Position * 64.0f),
-                    (System.Nullable<Rectangle>)bodyFrames[frame_leg_upper], Color.White, Limbs[10].Rotation, (new Vector2(0.8f, 0.65f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.None);
+                    bodyFrames[frame_leg_upper], Color.White, Limbs[10].Rotation, (new Vector2(0.8f, 0.65f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.None);
                 App.Renderer.DrawNormal(tex, (Limbs[11].Position * 64.0f),
-                    (System.Nullable<Rectangle>)bodyFrames[frame_leg_upper], Color.White, Limbs[11].Rotation, (new Vector2(0.8f, 0.65f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
+                    bodyFrames[frame_leg_upper], Color.White, Limbs[11].Rotation, (new Vector2(0.8f, 0.65f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
 
                 App.Renderer.DrawNormal(tex, (Limbs[14].Position * 64.0f),
-                    (System.Nullable<Rectangle>)bodyFrames[frame_boot], Color.White, Limbs[14].Rotation, (new Vector2(0.8f, 0.75f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
+                    bodyFrames[frame_boot], Color.White, Limbs[14].Rotation, (new Vector2(0.8f, 0.75f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.FlipHorizontally);
                 App.Renderer.DrawNormal(tex, (Limbs[15].Position * 64.0f),
-                    (System.Nullable<Rectangle>)bodyFrames[frame_boot], Color.White, Limbs[15].Rotation, (new Vector2(0.8f, 0.75f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.None);
+                    bodyFrames[frame_boot], Color.White, Limbs[15].Rotation, (new Vector2(0.8f, 0.75f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.None);
 
 
                 App.Renderer.DrawNormal(tex, (Limbs[0].Position * 64.0f),
-                    (System.Nullable<Rectangle>)bodyFrames[frame_arse], Color.White, Limbs[0].Rotation, (new Vector2(0.5f) * SCALE) * tmult, new Vector2(0.5f, 0.35f), SpriteEffects.None);
+                    bodyFrames[frame_arse], Color.White, Limbs[0].Rotation, (new Vector2(0.5f) * SCALE) * tmult, new Vector2(0.5f, 0.35f), SpriteEffects.None);
                 App.Renderer.DrawNormal(tex, (Limbs[1].Position * 64.0f),
-                    (System.Nullable<Rectangle>)bodyFrames[frame_chest], Color.White, Limbs[1].Rotation, (new Vector2(0.55f) * SCALE) * tmult, new Vector2(0.5f, 0.4f), SpriteEffects.None);
+                    bodyFrames[frame_chest], Color.White, Limbs[1].Rotation, (new Vector2(0.55f) * SCALE) * tmult, new Vector2(0.5f, 0.4f), SpriteEffects.None);
                 App.Renderer.DrawNormal(tex, (Limbs[3].Position * 64.0f),
-                    (System.Nullable<Rectangle>)bodyFrames[frame_head], Color.White, Limbs[2].Rotation, (new Vector2(0.55f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.None);
+                    bodyFrames[frame_head], Color.White, Limbs[2].Rotation, (new Vector2(0.55f) * SCALE) * tmult, new Vector2(0.5f, 0.5f), SpriteEffects.None);
             }
              
             base.Draw(pPass);

@@ -407,7 +407,7 @@ namespace Assypeli
                 loopSound = weaponSounds[12].CreateInstance();
                 // Only the laser owns a smoke system, and Shoot uses it only for index 12.
                 laserSmoke = new ParticleSystem( App.Content.Get<ParticleSystemInfo>(@"particles\grenadesmoke"));
-                ((GameObject)laserSmoke).AddToScene(1);
+                laserSmoke.AddToScene(1);
             }
 
 
@@ -573,7 +573,7 @@ namespace Assypeli
                                 laserSmoke.ParticleVariance.Rotation.Z = 0.3f;
                                 laserSmoke.ParticleDelta.Position = new Vector3(0.014f);
                                 laserSmoke.ParticleDelta.Rotation.Z = 0.03f;
-                                ((GameObject)laserSmoke).Priority = 5;
+                                laserSmoke.Priority = 5;
                                 laserSmoke.TryEmit(10);
                                 Ragdoll hitRagdoll = laser_hitFixture.UserData is Ragdoll ? (Ragdoll)laser_hitFixture.UserData : null;
                                 if (hitRagdoll != null)
