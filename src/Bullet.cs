@@ -90,7 +90,7 @@ namespace Assypeli
             bullet.lightRadius = 10;
             bullet.lightFalloff = 4;
             bullet.lightIntensity = 18;
-            bullet.AddToScene(1);
+            bullet.AddToScene(Main.SCENE_GAME);
 
             // Plasma never sets frame, so it draws the default empty Rectangle.
             bullet.Body.FixtureList[0].OnCollision += new OnCollisionEventHandler(bullet.onCollision_Bullet);
@@ -107,7 +107,7 @@ namespace Assypeli
             bullet.lightRadius = 10;
             bullet.lightFalloff = 4;
             bullet.lightIntensity = 18;
-            bullet.AddToScene(1);
+            bullet.AddToScene(Main.SCENE_GAME);
 
             bullet.Body.FixtureList[0].OnCollision += new OnCollisionEventHandler(bullet.onCollision_Bullet);
 
@@ -125,7 +125,7 @@ namespace Assypeli
             bullet.lightRadius = 14;
             bullet.lightFalloff = 8;
             bullet.lightIntensity = 3f;
-            bullet.AddToScene(1);
+            bullet.AddToScene(Main.SCENE_GAME);
 
             bullet.Body.FixtureList[0].OnCollision += new OnCollisionEventHandler(bullet.onCollision_Bullet);
 
@@ -143,7 +143,7 @@ namespace Assypeli
             bullet.lightRadius = 16;
             bullet.lightFalloff = 8;
             bullet.lightIntensity = 6f;
-            bullet.AddToScene(1);
+            bullet.AddToScene(Main.SCENE_GAME);
 
             bullet.Body.FixtureList[0].OnCollision += new OnCollisionEventHandler(bullet.onCollision_Bullet);
 
@@ -161,7 +161,7 @@ namespace Assypeli
             bullet.lightRadius = 14;
             bullet.lightFalloff = 8;
             bullet.lightIntensity = 3f;
-            bullet.AddToScene(1);
+            bullet.AddToScene(Main.SCENE_GAME);
 
             bullet.Body.FixtureList[0].OnCollision += new OnCollisionEventHandler(bullet.onCollision_Bullet);
 
@@ -179,7 +179,7 @@ namespace Assypeli
             bullet.lightRadius = 14;
             bullet.lightFalloff = 8;
             bullet.lightIntensity = 3f;
-            bullet.AddToScene(1);
+            bullet.AddToScene(Main.SCENE_GAME);
 
             bullet.Body.FixtureList[0].OnCollision += new OnCollisionEventHandler(bullet.onCollision_Bullet);
             
@@ -197,7 +197,7 @@ namespace Assypeli
             bullet.lightRadius = 44;
             bullet.lightFalloff = 8;
             bullet.lightIntensity = 3f;
-            bullet.AddToScene(1);
+            bullet.AddToScene(Main.SCENE_GAME);
 
             bullet.frame = frames[frame_berserker];
 
@@ -217,7 +217,7 @@ namespace Assypeli
             bullet.lightRadius = 84;
             bullet.lightFalloff = 3;
             bullet.lightIntensity = 3f;
-            bullet.AddToScene(1);
+            bullet.AddToScene(Main.SCENE_GAME);
 
             // Low friction and high restitution make the disc bounce.
             bullet.Body.FixtureList[0].Friction = 0.2f;
@@ -237,7 +237,7 @@ namespace Assypeli
             bullet.lightRadius = 44;
             bullet.lightFalloff = 8;
             bullet.lightIntensity = 3f;
-            bullet.AddToScene(1);
+            bullet.AddToScene(Main.SCENE_GAME);
 
             bullet.frame = frames[frame_gauss];
 
@@ -266,7 +266,7 @@ namespace Assypeli
                 spark.Transform.Position = new Vector3(Position, 0);
                 spark.ParticleVariance.Position = new Vector3(0.03f, 0.03f, 0);
                 spark.LightColor = lightColor;
-                spark.AddToScene(1);
+                spark.AddToScene(Main.SCENE_GAME);
                 spark.TryEmit(10);
                 // The spark system deletes itself after emitting, so nothing needs to hold it.
                 spark.DeleteDelayed();

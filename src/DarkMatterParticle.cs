@@ -35,7 +35,7 @@ namespace Assypeli
 
             lifeTime = 3.0f;
             frame = new Rectangle(16, 16, 16, 16);
-            AddToScene(1);
+            AddToScene(Main.SCENE_GAME);
             Priority = 3;
         }
 

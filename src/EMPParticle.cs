@@ -33,7 +33,7 @@ namespace Assypeli
             // Lives a quarter second; with this start value isActivated is true from the first
             // update.
             lifeTime = 0.25f;
-            AddToScene(1);
+            AddToScene(Main.SCENE_GAME);
         }
 
         public override void Update(float dt)

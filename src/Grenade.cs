@@ -40,7 +40,7 @@ namespace Assypeli
             fuse = pFuse;
             frame = new Rectangle(48, 0, 8, 8);
 
-            AddToScene(1);
+            AddToScene(Main.SCENE_GAME);
             Priority = 3;
         }
 
@@ -83,7 +83,7 @@ namespace Assypeli
             CreateExplosionDecal(position, pRadius * (1.2f + (float)App.Random.NextDouble() * 0.8f));
 
             ParticleSystem explosionParticles = new ParticleSystem(App.Content.Get<ParticleSystemInfo>("particles\\explosion1"));
-            explosionParticles.AddToScene(1);
+            explosionParticles.AddToScene(Main.SCENE_GAME);
             explosionParticles.Transform.Position = new Vector3(position, 0.0f);
             explosionParticles.ParticleDelta.Position = new Vector3(1.93f, 1.93f, 0.0f);
             explosionParticles.ParticleVariance.Position = new Vector3(1.713f, 1.713f, 0.0f);
@@ -91,7 +91,7 @@ namespace Assypeli
             explosionParticles.DeleteDelayed();
 
             ParticleSystem smokeParticles = new ParticleSystem(App.Content.Get<ParticleSystemInfo>("particles\\smoke"));
-            smokeParticles.AddToScene(1);
+            smokeParticles.AddToScene(Main.SCENE_GAME);
             smokeParticles.Transform.Position = new Vector3(position, 0.0f);
             smokeParticles.ParticleDelta.Position = new Vector3(0.093f, 0.093f, 0.0f);
             smokeParticles.ParticleVariance.Position = new Vector3(0.0713f, 0.0713f, 0.0f);

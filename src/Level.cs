@@ -136,7 +136,7 @@ namespace Assypeli
 
                     case "DynamicObject":
                         LevelObject levelObject = new LevelObject(World, Converter.V2FromString(entity[1]) * 2f, Convert.ToSingle(entity[2]), Convert.ToInt32(entity[3]), Convert.ToSingle(entity[4]));
-                        levelObject.AddToScene(1);
+                        levelObject.AddToScene(Main.SCENE_GAME);
                         AddObject(levelObject);
                         break;
 

@@ -141,7 +141,7 @@ namespace Assypeli
             App.SceneManager.AddScene("Editor");
             
             //Päämenun luominen
-            Menu menu = new Menu(0, new string[] { "Play", "Settings", "Level editor", "Exit" });
+            Menu menu = new Menu(SCENE_MENU, new string[] { "Play", "Settings", "Level editor", "Exit" });
             // Subtitles pair with menu items by index, so both arrays need the same length and
             // order.
             menu.subtitles = new string[] {"Play selected level. Left and right to change level. Hit space or enter to select",
@@ -149,7 +149,7 @@ namespace Assypeli
                 "Create and edit levels.",
                 "To Windows"};
 
-            Menu sMenu = new SettingsMenu(0, new string[] { "P1 controls", "P2 controls", "Sound volume", "Full screen", "Back" });
+            Menu sMenu = new SettingsMenu(SCENE_MENU, new string[] { "P1 controls", "P2 controls", "Sound volume", "Full screen", "Back" });
             sMenu.subtitles = new string[] { "Left and right to change control method, space to map keys.",
                 "Left and right to change control method, space to map keys.",
                 "Left and right to adjust volume.",
@@ -164,8 +164,7 @@ namespace Assypeli
             for (int i = 0; i < 2; i++)
             {
                 Player player = new Player(i);
-                // Scene 1 is SCENE_GAME.
-                player.AddToScene(new int[] { 1 });
+                player.AddToScene(new int[] { SCENE_GAME });
                 player.Priority = 0;
             }
 

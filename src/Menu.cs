@@ -125,15 +125,15 @@ namespace Assypeli
                                 Level.GetPointer().Delete();
                             }
                             Level level = new Level();
-                            level.AddToScene(1);
+                            level.AddToScene(Main.SCENE_GAME);
                             Level.PlayerCount = 2;
-                            App.SceneManager.ActivateScene(1);
-                            App.SceneManager.DeactivateScene(0);
+                            App.SceneManager.ActivateScene(Main.SCENE_GAME);
+                            App.SceneManager.DeactivateScene(Main.SCENE_MENU);
 
                             // Assumes scene 1 already holds two Player objects and two cameras;
                             // GetObject results are cast without checks.
-                            Player player_one = (Player)App.SceneManager.GetScene(1).GetObject(typeof(Player), 0);
-                            Player player_two = (Player)App.SceneManager.GetScene(1).GetObject(typeof(Player), 1);
+                            Player player_one = (Player)App.SceneManager.GetScene(Main.SCENE_GAME).GetObject(typeof(Player), 0);
+                            Player player_two = (Player)App.SceneManager.GetScene(Main.SCENE_GAME).GetObject(typeof(Player), 1);
 
                             player_one.Enabled = true;
                             player_one.Visible = true;
@@ -143,14 +143,14 @@ namespace Assypeli
                             // Splits the screen into two 320x400 halves, one per player. Render
                             // targets are rebuilt after the viewports change so they match the new
                             // size.
-                            App.SceneManager.GetScene(1).GetCamera(0).ViewPort = new Viewport(0, 0, 320, 400);
-                            App.SceneManager.GetScene(1).GetCamera(1).ViewPort = new Viewport(320, 0, 320, 400);
+                            App.SceneManager.GetScene(Main.SCENE_GAME).GetCamera(0).ViewPort = new Viewport(0, 0, 320, 400);
+                            App.SceneManager.GetScene(Main.SCENE_GAME).GetCamera(1).ViewPort = new Viewport(320, 0, 320, 400);
 
-                            App.SceneManager.GetScene(1).GetCamera(0).RecreateRenderTarget();
-                            App.SceneManager.GetScene(1).GetCamera(1).RecreateRenderTarget();
-                            App.SceneManager.GetScene(1).GetCamera(1).Visible = true;
+                            App.SceneManager.GetScene(Main.SCENE_GAME).GetCamera(0).RecreateRenderTarget();
+                            App.SceneManager.GetScene(Main.SCENE_GAME).GetCamera(1).RecreateRenderTarget();
+                            App.SceneManager.GetScene(Main.SCENE_GAME).GetCamera(1).Visible = true;
 
-                            ((Level)App.SceneManager.GetScene(1).GetObject(typeof(Level), 0)).Load("levels/" + Main.Levels[currentSelectedLevel] + ".lvl");
+                            ((Level)App.SceneManager.GetScene(Main.SCENE_GAME).GetObject(typeof(Level), 0)).Load("levels/" + Main.Levels[currentSelectedLevel] + ".lvl");
 
                             player_one.ShowCharacterMenu();
                             player_two.ShowCharacterMenu();
@@ -163,12 +163,12 @@ namespace Assypeli
                         // settings menu must already exist in scene 0.
                         Visible = false;
                         Enabled = false;
-                        App.SceneManager.GetScene(0).GetObject(typeof(SettingsMenu), 0).Enabled = true;
-                        App.SceneManager.GetScene(0).GetObject(typeof(SettingsMenu), 0).Visible = true;
+                        App.SceneManager.GetScene(Main.SCENE_MENU).GetObject(typeof(SettingsMenu), 0).Enabled = true;
+                        App.SceneManager.GetScene(Main.SCENE_MENU).GetObject(typeof(SettingsMenu), 0).Visible = true;
                         break;
                     case 2:
-                        App.SceneManager.DeactivateScene(0);
-                        App.SceneManager.ActivateScene(2);
+                        App.SceneManager.DeactivateScene(Main.SCENE_MENU);
+                        App.SceneManager.ActivateScene(Main.SCENE_EDITOR);
                         break;
                     case 3:
                         Main.ExitGame();

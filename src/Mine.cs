@@ -59,7 +59,7 @@ namespace Assypeli
             }
             Frame = new Rectangle(119, 0, 9, 9);
 
-            AddToScene(1);
+            AddToScene(Main.SCENE_GAME);
             Priority = 3;
             lifeTimer = 20.0f;
            
@@ -110,7 +110,7 @@ namespace Assypeli
             Grenade.CreateExplosionDecal(Position,0.4f + (float)App.Random.NextDouble() * 0.3f);
 
             ParticleSystem explosionParticles = new ParticleSystem(App.Content.Get<ParticleSystemInfo>("particles\\explosion1"));
-            explosionParticles.AddToScene(1);
+            explosionParticles.AddToScene(Main.SCENE_GAME);
             explosionParticles.Transform.Position = new Vector3(Position, 0.0f);
             explosionParticles.ParticleDelta.Position = new Vector3(1.93f, 1.93f, 0.0f);
             explosionParticles.ParticleVariance.Position = new Vector3(1.713f, 1.713f, 0.0f);
@@ -118,7 +118,7 @@ namespace Assypeli
             explosionParticles.DeleteDelayed();
 
             ParticleSystem smokeParticles = new ParticleSystem(App.Content.Get<ParticleSystemInfo>("particles\\smoke"));
-            smokeParticles.AddToScene(1);
+            smokeParticles.AddToScene(Main.SCENE_GAME);
             smokeParticles.Transform.Position = new Vector3(Position, 0.0f);
             smokeParticles.ParticleDelta.Position = new Vector3(0.093f, 0.093f, 0.0f);
             smokeParticles.ParticleVariance.Position = new Vector3(0.0713f, 0.0713f, 0.0f);

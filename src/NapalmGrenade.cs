@@ -29,7 +29,7 @@ namespace Assypeli
                 Vector2 direction = Calculator.RadToV2(i * Calculator.TWOPI / FLAMES);
                 FlameParticle flame = new FlameParticle(World, Position, direction * (float)App.Random.NextDouble() * 0.06f, 0, 0, Owner);
                 flame.LifeTime = 5.0f + (float)App.Random.NextDouble() * 2.0f;
-                flame.AddToScene(1);
+                flame.AddToScene(Main.SCENE_GAME);
             }
             Delete();
         }

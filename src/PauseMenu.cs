@@ -12,7 +12,7 @@ namespace Assypeli
     {
 
         public PauseMenu()
-            : base(1, new string[] { "Continue", "Main menu" })
+            : base(Main.SCENE_GAME, new string[] { "Continue", "Main menu" })
         {
             Visible = false;
             Enabled = false;
@@ -56,8 +56,8 @@ namespace Assypeli
         private void gotomenu()
         {
             App.Input.Flush();
-            App.SceneManager.DeactivateScene(1);
-            App.SceneManager.ActivateScene(0);
+            App.SceneManager.DeactivateScene(Main.SCENE_GAME);
+            App.SceneManager.ActivateScene(Main.SCENE_MENU);
         }
     }
 }

@@ -72,11 +72,11 @@ namespace Assypeli
             // Each player gets a 320-pixel-wide half, so player 1's viewport starts at x = 320.
             Camera = new Camera(1f, new Rectangle(320 * pIndex, 0, 320, 400), 1f, 2f);
             Camera.Type = CameraType.FillScreen;
-            Camera.AddToScene(1);
+            Camera.AddToScene(Main.SCENE_GAME);
             Camera.Transform.Position = new Vector3(0f, 0f, 1f);
 
             characterCustomizationMenu = new MultiplayerCharacterMenu(this);
-            characterCustomizationMenu.AddToScene(1);
+            characterCustomizationMenu.AddToScene(Main.SCENE_GAME);
 
         }
 
@@ -231,8 +231,8 @@ namespace Assypeli
             // Escape leaves straight to the main menu scene without going through the pause menu.
             if (App.Input.KeyHit(Keys.Escape))
             {
-                App.SceneManager.DeactivateScene(1);
-                App.SceneManager.ActivateScene(0);
+                App.SceneManager.DeactivateScene(Main.SCENE_GAME);
+                App.SceneManager.ActivateScene(Main.SCENE_MENU);
                 App.Input.Flush();
             }
 
@@ -358,7 +358,7 @@ namespace Assypeli
             Level level = Level.GetPointer();
             // Each player's preview is put 1000 units apart to keep them from overlapping.
             Character = new Ragdoll(level, new Vector2(-4000 + index * 1000, -4000), this, CharacterTextureName);
-            Character.AddToScene(1);
+            Character.AddToScene(Main.SCENE_GAME);
             Character.Priority = 2;
             Character.TextureName = CharacterTextureName;
             CameraTargetZoom = 1f;
@@ -374,7 +374,7 @@ namespace Assypeli
             // Removes the preview character before placing a new one at a random spawn point.
             Character.Delete();
             Character = new Ragdoll(level, level.GetRandomSpawnPoint(), this, CharacterTextureName);
-            Character.AddToScene(1);
+            Character.AddToScene(Main.SCENE_GAME);
             Character.Priority = 1;
             Character.TextureName = CharacterTextureName;
             SetWeapons(characterCustomizationMenu.GetSelectedWeapons());

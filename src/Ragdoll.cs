@@ -247,7 +247,7 @@ namespace Assypeli
             Level.GetPointer().AddObject(this);
             TextureName = pCharacterName;
             jetpackSmoke = new ParticleSystem(App.Content.Get<ParticleSystemInfo>("particles\\smoke"));
-            jetpackSmoke.AddToScene(1);
+            jetpackSmoke.AddToScene(Main.SCENE_GAME);
             jetpackSmoke.Priority = -1;
             // A dedicated instance so the looping jetpack volume can be changed and stopped apart
             // from one-shot sounds.
@@ -539,7 +539,7 @@ namespace Assypeli
                 bleedviz.ParticleVariance = new Transform();
                 bleedviz.ParticleVariance.Position = new Vector3(0.08f, 0.08f, 0);
                 
-                bleedviz.AddToScene(1);
+                bleedviz.AddToScene(Main.SCENE_GAME);
                 bleedviz.Priority = 1;
                 bleedviz.ParticlesPerEmit = 8;
                 
@@ -623,7 +623,7 @@ namespace Assypeli
 
                 // Drawn one priority above the character.
                 Gun.Priority = this.Priority + 1;
-                Gun.AddToScene(1);
+                Gun.AddToScene(Main.SCENE_GAME);
                 Gun.Owner = this.Player;
 
                 return Gun;

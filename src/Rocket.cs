@@ -37,11 +37,11 @@ namespace Assypeli
             frame = new Rectangle(12, 0, 16, 6);
 
             trail = new ParticleSystem(App.Content.Get<ParticleSystemInfo>("particles\\grenadesmoke"));
-            trail.AddToScene(1);
+            trail.AddToScene(Main.SCENE_GAME);
             trail.ParticleVariance.Position = new Vector3(0.024f);
             trail.ParticleDelta.Position = new Vector3(0.014f);
 
-            AddToScene(1);
+            AddToScene(Main.SCENE_GAME);
             Priority = 3;
         }
 

@@ -22,7 +22,7 @@ namespace Assypeli
             keySetter = new KeyboardSetter();
             keySetter.Visible = false;
             keySetter.Enabled = false;
-            keySetter.AddToScene(0);
+            keySetter.AddToScene(Main.SCENE_MENU);
             // The key setter is given priority 4 so it draws above this menu while it is active.
             keySetter.Priority = 4;
         }
@@ -97,8 +97,8 @@ namespace Assypeli
                         Enabled = false;
                         // Settings are saved only when leaving through the last entry.
                         GameSettings.WriteSettings();
-                        App.SceneManager.GetScene(0).GetObject(typeof(Menu), 0).Enabled = true;
-                        App.SceneManager.GetScene(0).GetObject(typeof(Menu), 0).Visible = true;
+                        App.SceneManager.GetScene(Main.SCENE_MENU).GetObject(typeof(Menu), 0).Enabled = true;
+                        App.SceneManager.GetScene(Main.SCENE_MENU).GetObject(typeof(Menu), 0).Visible = true;
                         // Flushing input keeps this same confirm press from firing in the main
                         // menu.
                         App.Input.Flush();

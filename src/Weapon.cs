@@ -407,7 +407,7 @@ namespace Assypeli
                 loopSound = weaponSounds[12].CreateInstance();
                 // Only the laser owns a smoke system, and Shoot uses it only for index 12.
                 laserSmoke = new ParticleSystem( App.Content.Get<ParticleSystemInfo>(@"particles\grenadesmoke"));
-                laserSmoke.AddToScene(1);
+                laserSmoke.AddToScene(Main.SCENE_GAME);
             }
 
 
@@ -554,7 +554,7 @@ namespace Assypeli
                             // velocity, at the same spot as the flamethrower's muzzle light in
                             // Update.
                             FlameParticle fp = new FlameParticle(World, Position + direction * 15.5f, direction * 0.1f, 0,   Body.FixtureList[0].CollisionFilter.CollisionGroup, Owner);
-                            fp.AddToScene(1);
+                            fp.AddToScene(Main.SCENE_GAME);
                             lightQueue.Add(new Renderer.PointLight(Position + direction * 15f, 360, 1, 2, Color.Orange.ToVector3()));
                             break;
                         case 12:
@@ -594,7 +594,7 @@ namespace Assypeli
                         case 15:
 
                             Spear spear = new Spear(World, Position + direction*2, direction * 6.6f, Rotation, Body.FixtureList[0].CollisionFilter.CollisionGroup, Owner);
-                            spear.AddToScene(1);
+                            spear.AddToScene(Main.SCENE_GAME);
                             break;
                         case 16:
                             Bullet.CreatePlasma(World, Position + direction, direction * 19, Body.FixtureList[0].CollisionFilter.CollisionGroup, Owner);
@@ -620,7 +620,7 @@ namespace Assypeli
                         case 18:
                             // Incapacitator
                             IncapacitatorBullet ibu = new IncapacitatorBullet(World, Position , direction * 0.4f, 0, Body.FixtureList[0].CollisionFilter.CollisionGroup, Owner);
-                            ibu.AddToScene(1);
+                            ibu.AddToScene(Main.SCENE_GAME);
                             break;
                         case 19:
                             // The mine is laid at the gun's position with almost no velocity.

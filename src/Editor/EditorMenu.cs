@@ -17,7 +17,7 @@ namespace Assypeli.Editor
         private int LevelSize;
         private LevelEditor context;
 
-        public EditorMenu(LevelEditor pContext) : base(2, "newlevel", "New", "Open", "Save", "Exit")
+        public EditorMenu(LevelEditor pContext) : base(Main.SCENE_EDITOR, "newlevel", "New", "Open", "Save", "Exit")
         {
             subtitles = new string[5] {
                 "Type a name for your level. This will be used when saving the level.", 
@@ -126,8 +126,8 @@ namespace Assypeli.Editor
                         break;
                     case 4:
                         Main.PopulateLevelList();
-                        App.SceneManager.ActivateScene(0);
-                        App.SceneManager.DeactivateScene(2);
+                        App.SceneManager.ActivateScene(Main.SCENE_MENU);
+                        App.SceneManager.DeactivateScene(Main.SCENE_EDITOR);
                         Main.SetMouseVisibility(false);
                         // Return skips the Escape check below so the editor is not re-enabled
                         // after leaving for the main menu.

@@ -61,7 +61,7 @@ namespace Assypeli.Editor
             this.ambientScale = 0.6f;
             this.decalScale = 1.0f;
 
-            this.AddToScene(2);
+            this.AddToScene(Main.SCENE_EDITOR);
 
             this.editingMode = EditMode.Floor;
 
@@ -72,7 +72,7 @@ namespace Assypeli.Editor
             this.camera = new Camera(1, new Rectangle(0, 0, 1280, 720), .1f, 1000);
             this.camera.ViewPort = new Viewport(0, 0, 640, 360);
             this.camera.RecreateRenderTarget();
-            this.camera.AddToScene(2);
+            this.camera.AddToScene(Main.SCENE_EDITOR);
             this.camera.Transform.Position = new Vector3(160, 90, 2);
             this.cameraTarget = new Vector2(160, 90);
 
@@ -87,7 +87,7 @@ namespace Assypeli.Editor
             this.Priority = 1;
 
             this.texturePicker = new TexturePicker(this);
-            this.texturePicker.AddToScene(2);
+            this.texturePicker.AddToScene(Main.SCENE_EDITOR);
             this.texturePicker.Visible = false;
             this.texturePicker.Enabled = false;
 
@@ -625,7 +625,7 @@ namespace Assypeli.Editor
                                 // The five current slot objects are handed to Create. The same
                                 // object array is reused on later frames.
                                 this.entities.Add(LevelEntityContainer.Create(this.selectedEntity, this.selectedEntityParams[0], this.selectedEntityParams[1], this.selectedEntityParams[2], this.selectedEntityParams[3], this.selectedEntityParams[4]));
-                                this.entities.Last().AddToScene(2);
+                                this.entities.Last().AddToScene(Main.SCENE_EDITOR);
                             }
                         }
 
@@ -1105,7 +1105,7 @@ namespace Assypeli.Editor
                 }
 
                 this.entities.Add(LevelEntityContainer.Create(type, parameters[0], parameters[1], parameters[2], parameters[3], parameters[4]));
-                this.entities.Last().AddToScene(2);
+                this.entities.Last().AddToScene(Main.SCENE_EDITOR);
             }
 
             reader.Close();
