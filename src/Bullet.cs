@@ -111,7 +111,7 @@ namespace Assypeli
 
             bullet.Body.FixtureList[0].OnCollision += new OnCollisionEventHandler(bullet.onCollision_Bullet);
 
-            bullet.frame = frames[0];
+            bullet.frame = frames[frame_shotgun];
 
 
             return bullet;
@@ -129,7 +129,7 @@ namespace Assypeli
 
             bullet.Body.FixtureList[0].OnCollision += new OnCollisionEventHandler(bullet.onCollision_Bullet);
 
-            bullet.frame = frames[1];
+            bullet.frame = frames[frame_rifle];
             bullet.randomizeHitSoundIndex();
 
             return bullet;
@@ -165,7 +165,7 @@ namespace Assypeli
 
             bullet.Body.FixtureList[0].OnCollision += new OnCollisionEventHandler(bullet.onCollision_Bullet);
 
-            bullet.frame = frames[1];
+            bullet.frame = frames[frame_rifle];
             bullet.randomizeHitSoundIndex();
 
             return bullet;
